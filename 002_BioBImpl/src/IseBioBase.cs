@@ -11,7 +11,7 @@ using VendorDeviceManager;
 namespace BioBImpl
 {
     /// <summary>
-    /// Exposes attached fingerprint scanners to clients. Each published device gets a command
+    /// Exposes attached iris scanners to clients. Each published device gets a command
     /// socket (DeviceConnector) and a preview socket (VideoConnector), and each finished sample
     /// gets its own DataConnector.
     /// </summary>
@@ -90,7 +90,7 @@ namespace BioBImpl
                 {
                     isOpened = false;
                     dc.Dispose();
-                    BBIsDeviceOpened(dc.Device, out isOpened);
+                    BBIsDeviceOpened(dc.Device, ref isOpened);
                     if (isOpened)
                     {
                         BBCloseDevice(dc.Device, true);
@@ -122,7 +122,7 @@ namespace BioBImpl
             get
             {
                 int devicecount = 0;
-                this.BBGetDeviceCount(out devicecount);
+                this.BBGetDeviceCount(ref devicecount);
                 return devicecount;
             }
         }
@@ -146,7 +146,7 @@ namespace BioBImpl
 
         /// <summary>
         /// Closes the device bound to this command port, then publishes it again only if the
-        /// library still lists it as a fingerprint device.
+        /// library still lists it as an iris device.
         /// </summary>
         public void ResetDevice(int devicePort)
         {
@@ -156,11 +156,11 @@ namespace BioBImpl
             BioBase biob = null;
             if (DeviceCount > 0)
             {
-                this.BBGetDevicesInfo(out biob);
+                this.BBGetDevicesInfo(ref biob);
                 foreach (var dev in biob.DeviceIdentifierList)
                 {
                     if (dev.DeviceId == device &&
-                        dev.Modality == BiometricModality.BIO_MOD_FINGERPRINT)
+                        dev.Modality == BiometricModality.Iris)
                     {
                         try
                         {
@@ -190,7 +190,7 @@ namespace BioBImpl
             var dc = GetDeviceConnector(device);
             dc.CurrentBioPos = bioPos;
             int vport = 0;
-            this.BBBeginAcquisitionProcess(device, bioPos, BioBImpressionTypes.BIO_IMP_PLAIN);
+            this.BBBeginAcquisitionProcess(device, bioPos, BioBImpressionTypes.BIOB_FINGERPRINT_FLAT);
             var dg = this.GetVideoConnector(device);
             if (dg != null)
             {
@@ -266,7 +266,7 @@ namespace BioBImpl
             BioBase biob = null;
             if (DeviceCount > 0)
             {
-                this.BBGetDevicesInfo(out biob);
+                this.BBGetDevicesInfo(ref biob);
                 if (biob.DeviceIdentifierList != null)
                 {
                     foreach (var dev in biob.DeviceIdentifierList)
@@ -461,7 +461,7 @@ namespace BioBImpl
             BioBase biob = new BioBase();
             if (deviceCount > 0)
             {
-                this.BBGetDevicesInfo(out biob);
+                this.BBGetDevicesInfo(ref biob);
                 if (biob.DeviceIdentifierList != null)
                 {
                     foreach (var dev in biob.DeviceIdentifierList)
@@ -506,7 +506,7 @@ namespace BioBImpl
         /// </summary>
         void RegisterCallbacks()
         {
-            this.BBRegisterDeviceCallback(string.Empty, BioBEvents.BBE_DEVICE_COUNT_CHANGED, this._callbackDeviceCount);
+            this.BBRegisterDeviceCallback(string.Empty, BioBEvents.BIOB_DEVICE_COUNT, this._callbackDeviceCount);
             return;
         }
 
@@ -516,11 +516,11 @@ namespace BioBImpl
         /// </summary>
         void RegisterCallbacks(string device)
         {
-            this.BBRegisterDeviceCallback(device, BioBEvents.BBE_PREVIEW, this._callbackPreview);
-            this.BBRegisterDeviceCallback(device, BioBEvents.BBE_ACQUISITION_START, this._callbackAquisitionStart);
-            this.BBRegisterDeviceCallback(device, BioBEvents.BBE_ACQUISITION_COMPLETE, this._callbackAquisitionComplete);
-            this.BBRegisterDeviceCallback(device, BioBEvents.BBE_DATA_AVAILABLE, this._callbackDataAvailable);
-            this.BBRegisterDeviceCallback(device, BioBEvents.BBE_DISCONNECT, this._callbackDisconnect);
+            this.BBRegisterDeviceCallback(device, BioBEvents.BIOB_PREVIEW, this._callbackPreview);
+            this.BBRegisterDeviceCallback(device, BioBEvents.BIOB_ACQUISITION_STARTED, this._callbackAquisitionStart);
+            this.BBRegisterDeviceCallback(device, BioBEvents.BIOB_ACQUISITION_COMPLETED, this._callbackAquisitionComplete);
+            this.BBRegisterDeviceCallback(device, BioBEvents.BIOB_DATA_AVAILABLE, this._callbackDataAvailable);
+            this.BBRegisterDeviceCallback(device, BioBEvents.BIOB_SCANNER_DISCONNECTED, this._callbackDisconnect);
         }
 
         /// <summary>
@@ -553,7 +553,7 @@ namespace BioBImpl
                 this._videoConnectors.Remove(dcon);
             }
             bool isOpened = false;
-            this.BBIsDeviceOpened(device, out isOpened);
+            this.BBIsDeviceOpened(device, ref isOpened);
             if (isOpened)
             {
                 this.BBCloseDevice(device, true);
@@ -561,17 +561,17 @@ namespace BioBImpl
         }
 
         /// <summary>
-        /// Only fingerprint devices are published. A device that already has a connector is
+        /// Only iris devices are published. A device that already has a connector is
         /// skipped, which makes repeated publication harmless.
         /// </summary>
         void PublishDevice(DeviceIdentifierListTypeDevice dev)
         {
-            if (dev.Modality == BiometricModality.BIO_MOD_FINGERPRINT &&
+            if (dev.Modality == BiometricModality.Iris &&
                 GetDeviceConnector(dev.DeviceId) == null)
             {
                 bool isOpened = false;
                 this.BBOpenDevice(dev.DeviceId, true);
-                this.BBIsDeviceOpened(dev.DeviceId, out isOpened);
+                this.BBIsDeviceOpened(dev.DeviceId, ref isOpened);
                 // A device that stays closed after BBOpenDevice gets no connectors and raises no
                 // event.
                 if (isOpened)
@@ -596,7 +596,7 @@ namespace BioBImpl
                     DeviceProperties dprops = null;
                     // Read after all properties are set, so DeviceConnected reports the values
                     // actually applied.
-                    this.BBGetProperties(dev.DeviceId, out dprops);
+                    this.BBGetProperties(dev.DeviceId, ref dprops);
 
                     // The video connector is added only after setup. Preview frames that arrive
                     // earlier are dropped by the null check in OnBBPreview.

@@ -228,7 +228,7 @@ namespace BioBImpl
 			bbdata.BufferSize = data.Length;
 			// The buffer holds text, so the format is marked as a string. No extension structure,
 			// structure name or transaction id is supplied.
-			bbdata.FormatType = BioBOutputDataFormat.BIOB_FORMAT_STRING;
+			bbdata.FormatType = BioBOutputDataFormat.BIOB_OUT_XML;
 			bbdata.pExtStruct = IntPtr.Zero;
 			bbdata.pStructName = IntPtr.Zero;
 			bbdata.TransactionID = 0;

@@ -213,31 +213,31 @@ namespace BioBImpl
             BioPosLeds(device, bioPos, false);
 
             int videoPort = 0;
-            BioBPositionTypes vendorPos = BioBPositionTypes.Unknown;
+            BioBPositionTypes vendorPos = BioBPositionTypes.BIOB_POSITION_UNKNOWN;
             switch (bioPos)
             {
-                case BioBPositionTypes.RightThumb:
-                case BioBPositionTypes.RightIndex:
-                case BioBPositionTypes.RightMiddle:
-                case BioBPositionTypes.RightRing:
-                case BioBPositionTypes.RightLittle :
+                case BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_THUMB:
+                case BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_INDEX:
+                case BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_MIDDLE:
+                case BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_RING:
+                case BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_LITTLE :
                     // SingleFinger is compared case-insensitively. Only FULL widens a single
                     // finger to the flat hand of the same side. A missing key counts as STANDARD
                     // and passes the position through.
                     string cascade = ConfigurationManager.AppSettings["SingleFinger"] ?? "STANDARD";
                     if (cascade.ToUpperInvariant() == "FULL")
-                        vendorPos = BioBPositionTypes.FlatRightHand;
+                        vendorPos = BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_FOUR_FINGERS;
                     else
                         vendorPos = bioPos;
                     break;
-                case BioBPositionTypes.LeftThumb :
-                case BioBPositionTypes.LeftIndex :
-                case BioBPositionTypes.LeftMiddle:
-                case BioBPositionTypes.LeftRing  :
-                case BioBPositionTypes.LeftLittle:
+                case BioBPositionTypes.BIOB_FINGERPRINT_LEFT_THUMB :
+                case BioBPositionTypes.BIOB_FINGERPRINT_LEFT_INDEX :
+                case BioBPositionTypes.BIOB_FINGERPRINT_LEFT_MIDDLE:
+                case BioBPositionTypes.BIOB_FINGERPRINT_LEFT_RING  :
+                case BioBPositionTypes.BIOB_FINGERPRINT_LEFT_LITTLE:
                     cascade = ConfigurationManager.AppSettings["SingleFinger"] ?? "STANDARD";
                     if (cascade.ToUpperInvariant() == "FULL")
-                        vendorPos = BioBPositionTypes.FlatLeftHand;
+                        vendorPos = BioBPositionTypes.BIOB_FINGERPRINT_LEFT_FOUR_FINGERS;
                     else
                         vendorPos = bioPos;
                     break;
@@ -249,7 +249,7 @@ namespace BioBImpl
             // The invariant culture keeps the count free of locale-specific formatting in the
             // property string.
             BBSetProperty(device, "AUTOCAPTURE_NUM_RQD_OBJECTS", objCount.ToString(CultureInfo.InvariantCulture));
-            BBBeginAcquisitionProcess(device, vendorPos, BioBImpressionTypes.PlainEvent);
+            BBBeginAcquisitionProcess(device, vendorPos, BioBImpressionTypes.BIOB_FINGERPRINT_FLAT);
             // This is the same beeper output OnBBAcquisitionComplete sends.
             BioBase outputData = BioBase.FactoryBeeperOutputData(3);
             BBSetOutputData(device, outputData);
@@ -285,7 +285,7 @@ namespace BioBImpl
             _tt.TraceInfo("Stop capture {0}", device);
             BBCancelAcquisition(device);
             // Unknown switches the status LEDs to None.
-            BioPosLeds(device, BioBPositionTypes.Unknown, false);
+            BioPosLeds(device, BioBPositionTypes.BIOB_POSITION_UNKNOWN, false);
         }
 
         ///
@@ -472,17 +472,17 @@ namespace BioBImpl
             // with the quality LEDs.
             switch (dc.CurrentBioPos)
             {
-                case BioBPositionTypes.FlatRightHand:
+                case BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_FOUR_FINGERS:
                     LedStates.Add(LedType.FlatLED5);
                     LedStates.Add(LedType.FlatLED6);
                     fingers = new int[] { 2, 3, 4, 5 };
                     break;
-                case BioBPositionTypes.FlatLeftHand:
+                case BioBPositionTypes.BIOB_FINGERPRINT_LEFT_FOUR_FINGERS:
                     LedStates.Add(LedType.FlatLED1);
                     LedStates.Add(LedType.FlatLED2);
                     fingers = new int[] { 10, 9, 8, 7 };
                     break;
-                case BioBPositionTypes.FlatThumbs:
+                case BioBPositionTypes.BIOB_FINGERPRINT_BOTH_THUMBS:
                     LedStates.Add(LedType.FlatLED3);
                     LedStates.Add(LedType.FlatLED4);
                     LedStates.Add(LedType.FlatLED7);
@@ -516,36 +516,36 @@ namespace BioBImpl
                 // lights none and only sets feedback.
                 switch (qual)
                 {
-                    case BioBObjectQualityState.Good:
+                    case BioBObjectQualityState.BIOB_OBJECT_GOOD:
                         ledG1 = green1;
                         ledG2 = green2;
                         break;
-                    case BioBObjectQualityState.NotPresent:
+                    case BioBObjectQualityState.BIOB_OBJECT_NOT_PRESENT:
                         action = DeviceEvent.ActionType.NotPresent;
                         break;
-                    case BioBObjectQualityState.TooHigh:
+                    case BioBObjectQualityState.BIOB_OBJECT_POSITION_TOO_HIGH:
                         ledR1 = red1;
                         ledR2 = red2;
                         action = DeviceEvent.ActionType.TooHigh;
                         break;
-                    case BioBObjectQualityState.TooLeft:
+                    case BioBObjectQualityState.BIOB_OBJECT_POSITION_TOO_LEFT:
                         ledR1 = red1;
                         ledR2 = red2;
                         action = DeviceEvent.ActionType.TooLeft;
                         break;
-                    case BioBObjectQualityState.TooRight:
+                    case BioBObjectQualityState.BIOB_OBJECT_POSITION_TOO_RIGHT:
                         ledR1 = red1;
                         ledR2 = red2;
                         action = DeviceEvent.ActionType.TooRight;
                         break;
-                    case BioBObjectQualityState.TooDark:
+                    case BioBObjectQualityState.BIOB_OBJECT_TOO_DARK:
                         ledG1 = green1;
                         ledG2 = green2;
                         ledR1 = red1;
                         ledR2 = red2;
                         action = DeviceEvent.ActionType.TooDark;
                         break;
-                    case BioBObjectQualityState.TooLight:
+                    case BioBObjectQualityState.BIOB_OBJECT_TOO_LIGHT:
                         ledG1 = green1;
                         ledG2 = green2;
                         ledR1 = red1;
@@ -588,7 +588,7 @@ namespace BioBImpl
 
             // An empty LED set is sent as a single None entry.
             if (LedStates.Count == 0)
-                LedStates.Add(LedType.None);
+                LedStates.Add(LedType.NONE);
 
             BioBase bb = BioBase.FactoryXmlOutputData();
             bb.OutputData.StatusLeds = LedStates.ToArray();
@@ -698,7 +698,7 @@ namespace BioBImpl
                     // the one RemoveSample later matches.
                     da.ReqId = as1.ReqId;
 
-                    BioPosLeds(device, BioBPositionTypes.Unknown, false);
+                    BioPosLeds(device, BioBPositionTypes.BIOB_POSITION_UNKNOWN, false);
                     dc.Send(as1.Event);
                 }
             }
@@ -756,15 +756,15 @@ namespace BioBImpl
 
             switch (dc.CurrentBioPos)
             {
-                case BioBPositionTypes.FlatRightHand:
+                case BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_FOUR_FINGERS:
                     LedStates.Add(LedType.FlatLED5);
                     LedStates.Add(LedType.FlatLED6);
                     break;
-                case BioBPositionTypes.FlatLeftHand:
+                case BioBPositionTypes.BIOB_FINGERPRINT_LEFT_FOUR_FINGERS:
                     LedStates.Add(LedType.FlatLED1);
                     LedStates.Add(LedType.FlatLED2);
                     break;
-                case BioBPositionTypes.FlatThumbs:
+                case BioBPositionTypes.BIOB_FINGERPRINT_BOTH_THUMBS:
                     LedStates.Add(LedType.FlatLED3);
                     LedStates.Add(LedType.FlatLED4);
                     LedStates.Add(LedType.FlatLED7);
@@ -774,7 +774,7 @@ namespace BioBImpl
 
             // FingerPresent adds four green LEDs. For a single-finger position the list holds only
             // those four, or None when no finger is present.
-            if (state == BioBDeviceDectionAreaState.FingerPresent)
+            if (state == BioBDeviceDectionAreaState.BIOB_CLEAR_OBJECT_FROM_DETECTION_AREA)
             {
                 LedStates.Add(LedType.GreenThumb);
                 LedStates.Add(LedType.GreenIndex);
@@ -784,7 +784,7 @@ namespace BioBImpl
 
             // An empty LED set is sent as a single None entry.
             if (LedStates.Count == 0)
-                LedStates.Add(LedType.None);
+                LedStates.Add(LedType.NONE);
 
             BioBase bb = BioBase.FactoryXmlOutputData();
             bb.OutputData.StatusLeds = LedStates.ToArray();
@@ -853,7 +853,7 @@ namespace BioBImpl
         /// 
         private void RegisterCallbacks()
         {
-            BBRegisterDeviceCallback(string.Empty, BioBEvents.DeviceCount, _callbackDeviceCount);
+            BBRegisterDeviceCallback(string.Empty, BioBEvents.BIOB_DEVICE_COUNT, _callbackDeviceCount);
         }
         
         ///
@@ -861,17 +861,17 @@ namespace BioBImpl
         ///
         private void RegisterCallbacks(string device)
         {
-            BBRegisterDeviceCallback(device, BioBEvents.InitProgress, _callbackInitProgress);
-            BBRegisterDeviceCallback(device, BioBEvents.Preview, _callbackPreview);
-            BBRegisterDeviceCallback(device, BioBEvents.QualState, _callbackObjectQuality);
-            BBRegisterDeviceCallback(device, BioBEvents.ObjectCount, _callbackObjectCount);
-            BBRegisterDeviceCallback(device, BioBEvents.UserInput, _callbackUserInput);
-            BBRegisterDeviceCallback(device, BioBEvents.UserOutput, _callbackUserOutput);
-            BBRegisterDeviceCallback(device, BioBEvents.AcquisitionStart, _callbackAquisitionStart);
-            BBRegisterDeviceCallback(device, BioBEvents.AcquisitionComplete, _callbackAquisitionComplete);
-            BBRegisterDeviceCallback(device, BioBEvents.DataAvailable, _callbackDataAvailable);
-            BBRegisterDeviceCallback(device, BioBEvents.Disconnect, _callbackDisconnect);
-            BBRegisterDeviceCallback(device, BioBEvents.DetectObject, _callbackDetectObject);
+            BBRegisterDeviceCallback(device, BioBEvents.BIOB_INIT_PROGRESS, _callbackInitProgress);
+            BBRegisterDeviceCallback(device, BioBEvents.BIOB_PREVIEW, _callbackPreview);
+            BBRegisterDeviceCallback(device, BioBEvents.BIOB_OBJECT_QUALITY, _callbackObjectQuality);
+            BBRegisterDeviceCallback(device, BioBEvents.BIOB_OBJECT_COUNT, _callbackObjectCount);
+            BBRegisterDeviceCallback(device, BioBEvents.BIOB_SCANNER_USERINPUT, _callbackUserInput);
+            BBRegisterDeviceCallback(device, BioBEvents.BIOB_SCANNER_USEROUTPUT, _callbackUserOutput);
+            BBRegisterDeviceCallback(device, BioBEvents.BIOB_ACQUISITION_STARTED, _callbackAquisitionStart);
+            BBRegisterDeviceCallback(device, BioBEvents.BIOB_ACQUISITION_COMPLETED, _callbackAquisitionComplete);
+            BBRegisterDeviceCallback(device, BioBEvents.BIOB_DATA_AVAILABLE, _callbackDataAvailable);
+            BBRegisterDeviceCallback(device, BioBEvents.BIOB_SCANNER_DISCONNECTED, _callbackDisconnect);
+            BBRegisterDeviceCallback(device, BioBEvents.BIOB_OBJECT_DETECTED, _callbackDetectObject);
         }
 
         ///
@@ -989,17 +989,17 @@ namespace BioBImpl
             List<LedType> LedStates = new List<LedType>();
             switch (pos)
             {
-                case BioBPositionTypes.FlatRightHand:
+                case BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_FOUR_FINGERS:
                     LedStates.Add(LedType.FlatLED5);
                     if (!flashing)
                         LedStates.Add(LedType.FlatLED6);
                     break;
-                case BioBPositionTypes.FlatLeftHand:
+                case BioBPositionTypes.BIOB_FINGERPRINT_LEFT_FOUR_FINGERS:
                     LedStates.Add(LedType.FlatLED1);
                     if (!flashing)
                         LedStates.Add(LedType.FlatLED2);
                     break;
-                case BioBPositionTypes.FlatThumbs:
+                case BioBPositionTypes.BIOB_FINGERPRINT_BOTH_THUMBS:
                     LedStates.Add(LedType.FlatLED3);
                     LedStates.Add(LedType.FlatLED7);
                     if (!flashing)
@@ -1009,7 +1009,7 @@ namespace BioBImpl
                     }
                     break;
                 default:
-                    LedStates.Add(LedType.None);
+                    LedStates.Add(LedType.NONE);
                     break;
             }
 

@@ -359,7 +359,7 @@ namespace BioBImpl
             // consistent with what the native side reads.
             data.Buffer = Marshal.StringToHGlobalAuto(config);
             data.BufferSize = config.Length;
-            data.FormatType = BioBOutputDataFormat.BIOB_OUTPUT_STRING_XML_A_FORMAT;
+            data.FormatType = BioBOutputDataFormat.BIOB_OUT_XML;
             data.pExtStruct = IntPtr.Zero;
             data.pStructName = IntPtr.Zero;
             data.TransactionID = 0;

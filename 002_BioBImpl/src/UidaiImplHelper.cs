@@ -409,7 +409,7 @@ namespace BioBImpl {
 					return;
 				}
 				// Any request other than Capture leaves e.Handled false and sets no response.
-				if (message.MsgType == Asn1MessageType.Request && message.ReqCode == Asn1RequestCode.Capture) {
+				if (message.MsgType == Asn1MessageType.Request && message.ReqCode == Asn1RequestCode.GetSample) {
 					Asn1ResponseMessage response = new Asn1ResponseMessage();
 					response.MsgType = Asn1MessageType.Response;
 					response.ResId = message.ReqId;
@@ -565,37 +565,37 @@ namespace BioBImpl {
 		static private BioBXml.BioBPositionTypes ParseBiometricPosition(DeviceCommand.BiometricPositionType bioPos) {
 			switch (bioPos) {
 				case DeviceCommand.BiometricPositionType.LeftThumb:
-					return BioBXml.BioBPositionTypes.LeftThumb;
+					return BioBXml.BioBPositionTypes.BIOB_FINGERPRINT_LEFT_THUMB;
 				case DeviceCommand.BiometricPositionType.LeftIndex:
-					return BioBXml.BioBPositionTypes.LeftIndex;
+					return BioBXml.BioBPositionTypes.BIOB_FINGERPRINT_LEFT_INDEX;
 				case DeviceCommand.BiometricPositionType.LeftMiddle:
-					return BioBXml.BioBPositionTypes.LeftMiddle;
+					return BioBXml.BioBPositionTypes.BIOB_FINGERPRINT_LEFT_MIDDLE;
 				case DeviceCommand.BiometricPositionType.LeftRing:
-					return BioBXml.BioBPositionTypes.LeftRing;
+					return BioBXml.BioBPositionTypes.BIOB_FINGERPRINT_LEFT_RING;
 				case DeviceCommand.BiometricPositionType.LeftLittle:
-					return BioBXml.BioBPositionTypes.LeftLittle;
+					return BioBXml.BioBPositionTypes.BIOB_FINGERPRINT_LEFT_LITTLE;
 				case DeviceCommand.BiometricPositionType.RightThumb:
-					return BioBXml.BioBPositionTypes.RightThumb;
+					return BioBXml.BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_THUMB;
 				case DeviceCommand.BiometricPositionType.RightIndex:
-					return BioBXml.BioBPositionTypes.RightIndex;
+					return BioBXml.BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_INDEX;
 				case DeviceCommand.BiometricPositionType.RightMiddle:
-					return BioBXml.BioBPositionTypes.RightMiddle;
+					return BioBXml.BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_MIDDLE;
 				case DeviceCommand.BiometricPositionType.RightRing:
-					return BioBXml.BioBPositionTypes.RightRing;
+					return BioBXml.BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_RING;
 				case DeviceCommand.BiometricPositionType.RightLittle:
-					return BioBXml.BioBPositionTypes.RightLittle;
+					return BioBXml.BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_LITTLE;
 				case DeviceCommand.BiometricPositionType.TwoThumbs:
-					return BioBXml.BioBPositionTypes.TwoThumbs;
+					return BioBXml.BioBPositionTypes.BIOB_FINGERPRINT_BOTH_THUMBS;
 				case DeviceCommand.BiometricPositionType.LeftSlap:
-					return BioBXml.BioBPositionTypes.LeftSlap;
+					return BioBXml.BioBPositionTypes.BIOB_FINGERPRINT_LEFT_FOUR_FINGERS;
 				case DeviceCommand.BiometricPositionType.RightSlap:
-					return BioBXml.BioBPositionTypes.RightSlap;
+					return BioBXml.BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_FOUR_FINGERS;
 				case DeviceCommand.BiometricPositionType.LeftIris:
-					return BioBXml.BioBPositionTypes.LeftIris;
+					return BioBXml.BioBPositionTypes.BIOB_IRIS_LEFT;
 				case DeviceCommand.BiometricPositionType.RightIris:
-					return BioBXml.BioBPositionTypes.RightIris;
+					return BioBXml.BioBPositionTypes.BIOB_IRIS_RIGHT;
 				case DeviceCommand.BiometricPositionType.Irises:
-					return BioBXml.BioBPositionTypes.Irises;
+					return BioBXml.BioBPositionTypes.BIOB_IRIS_BOTH;
 			}
 			// Positions with no case here map to the zero value of BioBPositionTypes.
 			return 0;

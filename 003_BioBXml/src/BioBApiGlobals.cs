@@ -130,5 +130,14 @@ namespace BioBXml
 		BIOB_TOO_MANY_OBJECTS = 1,
 		BIOB_TOO_FEW_OBJECTS = 2,
 	}
+
+    /// <summary>Enumeration: BioBErrorCodes
+    /// The BioBErrorCodes enumeration defines the result codes the native calls return.
+    /// </summary>
+    public enum BioBErrorCodes
+    {
+        BIOB_SUCCESS = 0,
+        BIOB_DEVICE_ALREADY_OPENED = 65538,
+    }
     #endregion
 }

@@ -394,5 +394,41 @@ namespace BioBXml
 
         /// <remarks/>
         I4_GREEN_B2,
+
+        /// <remarks/>
+        FlatLED1,
+
+        /// <remarks/>
+        FlatLED2,
+
+        /// <remarks/>
+        FlatLED3,
+
+        /// <remarks/>
+        FlatLED4,
+
+        /// <remarks/>
+        FlatLED5,
+
+        /// <remarks/>
+        FlatLED6,
+
+        /// <remarks/>
+        FlatLED7,
+
+        /// <remarks/>
+        FlatLED8,
+
+        /// <remarks/>
+        GreenThumb,
+
+        /// <remarks/>
+        GreenIndex,
+
+        /// <remarks/>
+        GreenMiddle,
+
+        /// <remarks/>
+        GreenRing,
     }
 }
