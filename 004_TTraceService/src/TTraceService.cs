@@ -405,9 +405,11 @@ namespace TTraceService {
                     int charLen = decoder.GetChars(_httpBuffer, 0, bytesReceived, chars, 0);
                     this._receivedHttp = new System.String(chars, 0, charLen);
                     WriteToEventLog(string.Format(string.Format("received http request:\r\n{0}", _receivedHttp)), EventLogEntryType.Information);
+                    string requestLine = this._receivedHttp;
                     this._receivedHttp = this._receivedHttp.ToLower();
                     if (this._receivedHttp.StartsWith("get /")) {
-                        string received = _receivedHttp.Substring(5, _receivedHttp.IndexOf(' ', 5) - 5);
+                        // the file name keeps its case: file names are case-sensitive here
+                        string received = requestLine.Substring(5, requestLine.IndexOf(' ', 5) - 5);
                         processHttp(received);
                     }
                     _http.BeginReceive(_httpBuffer, 0, _httpBuffer.Length, SocketFlags.None, receiveHttp, _http);
@@ -541,7 +543,7 @@ namespace TTraceService {
                     FileInfo[] files;
 
                     // sort ttrace and summary files
-                    files = info.GetFiles("summary*.log");
+                    files = info.GetFiles("Summary*.log");
                     foreach (FileInfo file in files) {
                         List<String> results = CreateFileContent(file.FullName,
                                                    fltMaxLines, fltDateTimeSince, fltDateTimeUntil,
@@ -648,7 +650,7 @@ namespace TTraceService {
             DirectoryInfo info = new DirectoryInfo(_ttracefolder);
             FileInfo[] files;
             if (info.Exists) {
-                files = info.GetFiles("summary*.log");
+                files = info.GetFiles("Summary*.log");
                 foreach (FileInfo file in files) {
                     page_content += "<a href=\"" + HttpUtility.UrlEncode(file.Name) + "?tail=" + _filterMaxLines + "\">" + file.Name + "</a><br>\r\n";
                 }
@@ -866,7 +868,7 @@ namespace TTraceService {
 
         private bool IsInsideLogFolder(string filename) {
             try {
-                string baseFolder = Path.GetFullPath(string.IsNullOrEmpty(_ttracefolder) ? "." : _ttracefolder).TrimEnd('\\') + "\\";
+                string baseFolder = Path.GetFullPath(string.IsNullOrEmpty(_ttracefolder) ? "." : _ttracefolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 string fullPath = Path.GetFullPath(Path.Combine(_ttracefolder, filename));
                 return fullPath.StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase);
             } catch (Exception) {

@@ -1,0 +1,279 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using Libraries.Tracing;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// TTraceService as its users run it: Serve() on a free port with its own folder, traces sent
+    /// through the mailslot, files read over its web viewer.
+    /// </summary>
+    public class TTraceServiceTests : IDisposable
+    {
+        /// <summary>Runs the service inside the configured domain.</summary>
+        public class Runner : MarshalByRefObject
+        {
+            private TTraceService.TTraceService _service;
+
+            public void Serve()
+            {
+                _service = new TTraceService.TTraceService();
+                _service.Serve();
+            }
+
+            public void Close()
+            {
+                _service.Close();
+            }
+        }
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "ttrace-" + Guid.NewGuid().ToString("N"));
+        private readonly int _port = ConfiguredDomain.FreePort();
+        private ConfiguredDomain _domain;
+        private Runner _runner;
+
+        public TTraceServiceTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            if (_runner != null)
+            {
+                _runner.Close();
+                Thread.Sleep(300);
+                _domain.Dispose();
+            }
+        }
+
+        private void Start(string maxFileSize = "2000000", string filesToKeep = "5")
+        {
+            _domain = new ConfiguredDomain("Folder", _folder, "HttpPort", _port.ToString(), "DefaultMaxLines", "20",
+                "MaxFileSize", maxFileSize, "FilesToKeep", filesToKeep);
+            _runner = _domain.Create<Runner>();
+            _runner.Serve();
+            // the mailslot and the listener come up on their worker threads
+            WaitFor(() => { try { using (new TcpClient("127.0.0.1", _port)) return true; } catch (SocketException) { return false; } });
+            Thread.Sleep(300);
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                Thread.Sleep(100);
+        }
+
+        private string Log(string name)
+        {
+            string path = Path.Combine(_folder, name);
+            if (!File.Exists(path))
+                return string.Empty;
+            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var reader = new StreamReader(fs, Encoding.Unicode))
+                return reader.ReadToEnd();
+        }
+
+        private void WriteLog(string name, params string[] lines)
+        {
+            File.WriteAllLines(Path.Combine(_folder, name), lines, Encoding.Unicode);
+        }
+
+        /// <summary>Sends one GET and returns the whole answer, headers and body.</summary>
+        private string Get(string path)
+        {
+            using (var client = new TcpClient("127.0.0.1", _port))
+            {
+                NetworkStream stream = client.GetStream();
+                byte[] request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.1\r\nHost: localhost\r\n\r\n");
+                stream.Write(request, 0, request.Length);
+                stream.ReadTimeout = 1000;
+                var answer = new MemoryStream();
+                byte[] buffer = new byte[8192];
+                try
+                {
+                    int n;
+                    while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
+                        answer.Write(buffer, 0, n);
+                }
+                catch (IOException)
+                {
+                    // keep-alive: the answer ends when nothing more comes
+                }
+                return Encoding.UTF8.GetString(answer.ToArray());
+            }
+        }
+
+        [Fact]
+        public void TracesFromTheClientLandInTheLogFiles()
+        {
+            Start();
+            using (var a = new TTrace("A"))
+            using (var b = new TTrace("B"))
+            {
+                a.TraceError("disk {0} failed", 2);
+                a.TraceInfoHigh("connected");
+                b.TraceInfo("first line\r\nsecond line");
+            }
+            WaitFor(() => Log("B.log").Contains("second line"));
+
+            Assert.Contains("[Error]    : disk 2 failed", Log("A.log"));
+            Assert.Contains("[Info High]: connected", Log("A.log"));
+            string[] bLines = Log("B.log").Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(2, bLines.Length);
+            Assert.EndsWith("[Info Low] : first line", bLines[0]);
+            Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d\d \[0x[0-9A-F]{4}/0x[0-9A-F]{2,}\]", bLines[1].TrimStart('\uFEFF'));
+            Assert.Matches(@"B {60}\[0x", Log("Summary.log"));
+        }
+
+        [Fact]
+        public void LogFileRollsOverPastMaxFileSize()
+        {
+            Start("300", "3");
+            using (var a = new TTrace("A"))
+            {
+                for (int i = 0; i < 8; i++)
+                {
+                    a.TraceInfo("message number {0}", i);
+                    Thread.Sleep(50);
+                }
+            }
+            WaitFor(() => Log("A.log").Contains("message number 7"));
+
+            Assert.Contains("message number 7", Log("A.log"));
+            Assert.DoesNotContain("message number 0", Log("A.log"));
+            Assert.True(File.Exists(Path.Combine(_folder, "A_1.log")));
+            Assert.True(File.Exists(Path.Combine(_folder, "A_2.log")));
+            Assert.False(File.Exists(Path.Combine(_folder, "A_3.log")));
+        }
+
+        [DllImport("kernel32", CharSet = CharSet.Ansi)]
+        private static extern IntPtr CreateFile(string name, uint access, uint share, IntPtr attributes, uint disposition, uint flags, IntPtr template);
+        [DllImport("kernel32")]
+        private static extern bool WriteFile(IntPtr handle, byte[] buffer, uint size, out uint written, IntPtr overlapped);
+        [DllImport("kernel32")]
+        private static extern bool CloseHandle(IntPtr handle);
+
+        private static void SendRaw(string message)
+        {
+            IntPtr handle = CreateFile(@"\\.\mailslot\548TRACE", 0x40000000, 1, IntPtr.Zero, 3, 0x80, IntPtr.Zero);
+            Assert.NotEqual(new IntPtr(-1), handle);
+            byte[] bytes = Encoding.ASCII.GetBytes(message);
+            uint written;
+            WriteFile(handle, bytes, (uint)bytes.Length, out written, IntPtr.Zero);
+            CloseHandle(handle);
+            Thread.Sleep(150);
+        }
+
+        [Fact]
+        public void MalformedMessagesAreSkipped()
+        {
+            Start();
+            SendRaw("2026-01-01 10:00:00 X /TYPE=01 bad timestamp");
+            SendRaw("2026-01-01T10:00:00.000 X /COLOR=01 unknown flag");
+            SendRaw("2026-01-01T10:00:00.000 X /TYPE=01 /PID=0001 /TID=0002 good one");
+            WaitFor(() => Log("X.log").Contains("good one"));
+
+            string log = Log("X.log");
+            Assert.Contains("2026-01-01 10:00:00.00 [0x0001/0x02] [Error]    : good one", log);
+            Assert.DoesNotContain("bad timestamp", Log("Summary.log"));
+            Assert.DoesNotContain("unknown flag", log);
+        }
+
+        [Fact]
+        public void RootListsSummaryFilesFirstWithTailLinks()
+        {
+            WriteLog("A.log", "a");
+            WriteLog("Summary.log", "s");
+            Start();
+
+            string page = Get("/");
+
+            Assert.StartsWith("HTTP/1.1 200 OK", page);
+            int summary = page.IndexOf("<a href=\"Summary.log?tail=20\">Summary.log</a>");
+            int a = page.IndexOf("<a href=\"A.log?tail=20\">A.log</a>");
+            Assert.True(summary >= 0 && a > summary, page);
+        }
+
+        [Fact]
+        public void SearchGoesThroughEveryFileSummaryFirst()
+        {
+            WriteLog("T.log", "2026-01-01 10:00:00.00 [Info Low] : beta in T", "2026-01-01 10:00:00.00 [Info Low] : other");
+            WriteLog("Summary.log", "2026-01-01 10:00:00.00 T [Info Low] : beta in summary");
+            Start();
+
+            string page = Get("/$search?stringpos=beta");
+
+            int summary = page.IndexOf("beta in summary");
+            int t = page.IndexOf("beta in T");
+            Assert.True(summary >= 0 && t > summary, page);
+            Assert.DoesNotContain(": other", page);
+        }
+
+        [Fact]
+        public void FaviconAndUnknownOrOutsideFiles()
+        {
+            WriteLog("A.log", "a");
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(_folder), "outside.log"), "secret");
+            Start();
+
+            Assert.StartsWith("HTTP/1.1 200 OK", Get("/favicon.ico"));
+            Assert.Contains("Content-Type: image/ico", Get("/favicon.ico"));
+            Assert.StartsWith("HTTP/1.1 404 Not Found", Get("/missing.log"));
+            Assert.StartsWith("HTTP/1.1 404 Not Found", Get("/..%2foutside.log"));
+        }
+
+        private const string Line1 = "2026-01-01 10:00:00.00 [0x0001/0x01] [Error]    : alpha failed";
+        private const string Line2 = "2026-01-02 10:00:00.00 [0x0001/0x01] [Info Low] : beta done";
+        private const string Line3 = "2026-01-03 10:00:00.00 [0x0001/0x01] [Warning]  : gamma slow";
+        private const string Line4 = "2026-01-04 10:00:00.00 [0x0001/0x01] [Info High]: delta alpha";
+
+        private string[] Shown(string query)
+        {
+            string page = Get("/T.log" + query);
+            return new[] { "alpha failed", "beta done", "gamma slow", "delta alpha" }.Where(page.Contains).ToArray();
+        }
+
+        [Fact]
+        public void FileViewFiltersLines()
+        {
+            WriteLog("T.log", Line1, Line2, Line3, Line4);
+            Start();
+
+            Assert.Equal(new[] { "alpha failed", "beta done", "gamma slow", "delta alpha" }, Shown(""));
+            // date range, inclusive on both ends
+            Assert.Equal(new[] { "beta done", "gamma slow" }, Shown("?since=2026-01-02&until=2026-01-03"));
+            Assert.Equal(new[] { "gamma slow", "delta alpha" }, Shown("?since=2026-01-03"));
+            Assert.Equal(new[] { "alpha failed", "beta done" }, Shown("?until=2026-01-02"));
+            // regular expressions, ignoring case
+            Assert.Equal(new[] { "alpha failed", "delta alpha" }, Shown("?include=ALPHA"));
+            Assert.Equal(new[] { "beta done", "gamma slow" }, Shown("?exclude=alpha"));
+            Assert.Equal(new[] { "alpha failed", "delta alpha" }, Shown("?regex=al.ha"));
+            // plain strings with '|' between alternatives
+            Assert.Equal(new[] { "beta done", "gamma slow" }, Shown("?stringpos=BETA%7Cgamma"));
+            Assert.Equal(new[] { "gamma slow" }, Shown("?stringneg=alpha%7Cbeta"));
+            // the last lines only
+            Assert.Equal(new[] { "gamma slow", "delta alpha" }, Shown("?tail=2"));
+        }
+
+        [Fact]
+        public void FileViewColoursLabels()
+        {
+            WriteLog("T.log", Line1, Line2, Line3, Line4);
+            Start();
+
+            string page = Get("/T.log");
+
+            Assert.Contains("<span style=\"background-color:#b21414; color:#ffffff;\">[Error]    :</span> alpha failed", page);
+            Assert.Contains("<span style=\"background-color:#ff9444; color:#ffffff;\">[Warning]  :</span> gamma slow", page);
+            Assert.Contains("<span style=\"background-color:#529444; color:#ffffff;\">[Info High]:</span> delta alpha", page);
+            Assert.Contains("<span style=\"background-color:#7dce6a; color:#ffffff;\">[Info Low] :</span> beta done", page);
+        }
+    }
+}
