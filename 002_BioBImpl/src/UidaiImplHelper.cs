@@ -155,12 +155,12 @@ namespace BioBImpl {
 		private void mgr_RequestReceived(object sender, DiscoveryConnectorReceivedArgs e) {
 			DeviceManagerCommand.DeviceManagerCommandRequest request = UidaiXmlHelper.DeviceManager(e.Request);
 			if (request != null) {
-				// The shutdown reply goes to standard error, not back through _mgr.
+				// The shutdown reply goes back to the device manager, which pairs it by request id.
 				if (request.shutdown != null) {
 					_tt.TraceInfo("Shutdown request received");
 					var reply = UidaiXmlHelper.DeviceManager(request, DeviceManagerCommand.ReturnValueCode.Success,
 						DeviceManagerCommand.FailureReasonCode.Unknown);
-					Console.Error.Write(reply);
+					_mgr.Send(reply);
 					_bba.Dispose();
 				}
 				// Shutdown and reset may both appear in one request; both are then acted on. The

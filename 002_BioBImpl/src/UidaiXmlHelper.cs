@@ -57,9 +57,9 @@ namespace BioBImpl
 
         public static string BuildPartialIP4Uri(int port)
         {
-            // When DmIpAdress is absent or empty, only the loopback address is announced, so the
+            // When DmIpAddress is absent or empty, only the loopback address is announced, so the
             // device manager must run on the same machine.
-            string ipStr = ConfigurationManager.AppSettings["DmIpAdress"];
+            string ipStr = ConfigurationManager.AppSettings["DmIpAddress"];
 
             // The configured value is only tested for presence; the address announced comes from
             // the host's own addresses.
