@@ -36,6 +36,12 @@ namespace Tests
             return (T)_domain.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName);
         }
 
+        /// <summary>Runs a program in the domain, as its own start would; returns when it ends.</summary>
+        public int Execute(string program, params string[] args)
+        {
+            return _domain.ExecuteAssembly(program, args);
+        }
+
         public void Dispose()
         {
             AppDomain.Unload(_domain);

@@ -284,8 +284,10 @@ namespace BioBImpl {
 							}
 							e.Response = UidaiXmlHelper.DeviceCommandSubscribe(request, code, reason, true, 
 								detection, feedback, overlay);
-							// The mask is applied even when code reports a failure.
+							// The mask is applied even when code reports a failure. The connector takes it
+							// only together with an event URI: events go to the device manager.
 							e.EventMask = eventMask;
+							e.EventUri = new Uri(UidaiXmlHelper.BuildUri(_mgr.Port));
 						}
 						catch (BioBaseError) {
 							_tt.TraceInfo("Subcribe returned error");

@@ -106,16 +106,16 @@ namespace VendorDeviceManager
                 {
                     try
                     {
-                        LazySndTracing("Connector '{0}' is sending ('{1}' >>> '{2}')", this.ToString(), _states[i].Handler.LocalEndPoint.ToString(), _states[i].Handler.RemoteEndPoint.ToString());
+                        LazySndTracing("Connector '{0}' is sending ('{1}' >>> '{2}')", this.ToString(), _states[i].Handler.LocalEndPoint.ToString(), RemoteOf(_states[i]));
                         _states[i].Handler.Send(msg, SocketFlags.None);
                         sent = true;
                     }
                     catch (SocketException ex)
                     {
-                        _tt.TraceError("Connector {0} throws a socket exception on sending('{1}' >>> '{2}'), {3}", this.ToString(), _states[i].Handler.LocalEndPoint.ToString(), _states[i].Handler.RemoteEndPoint.ToString(), ex.Message);
+                        _tt.TraceError("Connector {0} throws a socket exception on sending('{1}' >>> '{2}'), {3}", this.ToString(), _states[i].Handler.LocalEndPoint.ToString(), RemoteOf(_states[i]), ex.Message);
 
                         // Something went wrong, so the client connection is probably not there any more. So remove it from our list.
-                        _tt.TraceInfoHigh("Connector '{0}' removes closed connection from '{1}'", this, _states[i].Handler.RemoteEndPoint.ToString());
+                        _tt.TraceInfoHigh("Connector '{0}' removes closed connection from '{1}'", this, RemoteOf(_states[i]));
                         _states[i].Dispose();
                         _states.RemoveAt(i);
                     }
@@ -132,12 +132,12 @@ namespace VendorDeviceManager
         {
             try
             {
-                LazySndTracing("Connector '{0}' is sending ('{1}' >>> '{2}')", this.ToString(), state.Handler.LocalEndPoint.ToString(), state.Handler.RemoteEndPoint.ToString());
+                LazySndTracing("Connector '{0}' is sending ('{1}' >>> '{2}')", this.ToString(), state.Handler.LocalEndPoint.ToString(), RemoteOf(state));
                 state.Handler.Send(toSend, SocketFlags.None);
             }
             catch (SocketException)
             {
-                _tt.TraceError("Connector {0} throws a socket exception on sending('{1}' >>> '{2}')", this.ToString(), state.Handler.LocalEndPoint.ToString(), state.Handler.RemoteEndPoint.ToString());
+                _tt.TraceError("Connector {0} throws a socket exception on sending('{1}' >>> '{2}')", this.ToString(), state.Handler.LocalEndPoint.ToString(), RemoteOf(state));
             }
             catch (ObjectDisposedException)
             {
@@ -237,13 +237,29 @@ namespace VendorDeviceManager
             catch (SocketException ex)
             {
                 LazyTracingTraceSummary();
-                _tt.TraceError("Connector {0} throws a socket exception on receiving('me' <<< '{1}'), {2}", this.ToString(), state.Handler.RemoteEndPoint.ToString(), ex.Message);
+                _tt.TraceError("Connector {0} throws a socket exception on receiving('me' <<< '{1}'), {2}", this.ToString(), RemoteOf(state), ex.Message);
                 _tt.TraceUnhandledException(ex);
             }
             catch (ObjectDisposedException)
             {
                 // ensure any cached traces are trace
                 LazyTracingTraceSummary();
+            }
+        }
+
+        /// <summary>
+        /// A failed socket may no longer tell its remote end point: Mono then answers null or
+        /// throws.
+        /// </summary>
+        private static string RemoteOf(SocketConnectorState state)
+        {
+            try
+            {
+                return Convert.ToString(state.Handler.RemoteEndPoint, CultureInfo.InvariantCulture);
+            }
+            catch (SocketException)
+            {
+                return string.Empty;
             }
         }
 

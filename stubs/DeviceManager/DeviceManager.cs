@@ -106,9 +106,9 @@ namespace DeviceManagerStandIn
                     {
                         pending = pending.Substring(m.Length);
                         string message = m.Value.Trim();
+                        handle(client, message);
                         lock (_received) _received.Add(message);
                         Received(message);
-                        handle(client, message);
                     }
                 }
             }

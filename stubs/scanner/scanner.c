@@ -10,6 +10,7 @@
  *   BIOB_IMAGE        file whose bytes are the preview frames and the captured image
  *   BIOB_QUALITY      object quality states reported during capture, e.g. "1,8,1" (default: all good)
  *   BIOB_CAPTURE_MS   time after which a capture completes on its own (default 1000)
+ *   BIOB_DATA_STATUS  status the captured data is delivered with (default 0)
  *   BIOB_UNPLUG_FILE  while this file exists the device is unplugged (watched every 100 ms)
  *   BIOB_RECORD       file the device's orders are appended to, a line each:
  *                     "acquire <position> <impression> <objects>" and "output <format> <text>"
@@ -304,7 +305,7 @@ static void *acquire(void *arg)
         BioBData data = { image, size, 1, 1, NULL, NULL };
         cb_data dcb = (cb_data)callback(EV_DATA_AVAILABLE);
         if (dcb)
-            dcb(s.wid, s.contexts[EV_DATA_AVAILABLE], 0, &data, objects);
+            dcb(s.wid, s.contexts[EV_DATA_AVAILABLE], atoi(env("BIOB_DATA_STATUS", "0")), &data, objects);
     }
     free(image);
     pthread_mutex_lock(&s.lock);
