@@ -6,4 +6,17 @@ namespace BrivoVik.BioBaseDotNet
     /// <param name="sender"></param>
     /// <param name="e"></param>
     public delegate void DeviceCountEventHandler(object sender, DeviceCountEventArgs e);
+
+    /// <summary>
+    /// The number of devices the SDK now reports.
+    /// </summary>
+    public class DeviceCountEventArgs : System.EventArgs
+    {
+        public DeviceCountEventArgs(int count)
+        {
+            Count = count;
+        }
+
+        public int Count { get; private set; }
+    }
 }

@@ -34,7 +34,7 @@ namespace BrivoVik.BioBaseDotNet
 
             // The native result is passed through unchanged, so warnings (positive codes) reach
             // the caller as they are.
-            BioBaseError result = BioBaseMobileEssentialsUnsafeMethods.BioB_Open();
+            BioBaseError result = VirtualSdkUnsafeMethods.BioB_Open();
             return result;
         }
 
@@ -42,7 +42,7 @@ namespace BrivoVik.BioBaseDotNet
         {
             // The native library is closed first and the log entry is written afterwards, whatever
             // the result was.
-            BioBaseError result = BioBaseMobileEssentialsUnsafeMethods.BioB_Close();
+            BioBaseError result = VirtualSdkUnsafeMethods.BioB_Close();
 
             WriteLogEvent("BioBase.NET MobileEssentials Close.", EventLogEntryType.Information);
 
@@ -57,7 +57,7 @@ namespace BrivoVik.BioBaseDotNet
         {
             IntPtr intPtrXML;
 
-            BioBaseError retCode = BioBaseMobileEssentialsUnsafeMethods.BioB_GetAPIProperties(out intPtrXML);
+            BioBaseError retCode = VirtualSdkUnsafeMethods.BioB_GetAPIProperties(out intPtrXML);
 
             xml = String.Empty;
 
@@ -79,7 +79,7 @@ namespace BrivoVik.BioBaseDotNet
                 {
                     // The native buffer is freed in every case once a string was expected,
                     // including when the conversion throws.
-                    BioBaseMobileEssentialsUnsafeMethods.BioB_Free(intPtrXML);
+                    VirtualSdkUnsafeMethods.BioB_Free(intPtrXML);
                 }
             }
 
@@ -88,7 +88,7 @@ namespace BrivoVik.BioBaseDotNet
 
         internal override BioBaseError GetDeviceCount(ref int deviceCount)
         {
-            return BioBaseMobileEssentialsUnsafeMethods.BioB_GetDeviceCount(ref deviceCount);
+            return VirtualSdkUnsafeMethods.BioB_GetDeviceCount(ref deviceCount);
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace BrivoVik.BioBaseDotNet
         {
             IntPtr intPtrXML;
 
-            BioBaseError retCode = BioBaseMobileEssentialsUnsafeMethods.BioB_GetDevicesInfo(out intPtrXML);
+            BioBaseError retCode = VirtualSdkUnsafeMethods.BioB_GetDevicesInfo(out intPtrXML);
 
             xml = String.Empty;
 
@@ -115,7 +115,7 @@ namespace BrivoVik.BioBaseDotNet
                 }
                 finally
                 {
-                    BioBaseMobileEssentialsUnsafeMethods.BioB_Free(intPtrXML);
+                    VirtualSdkUnsafeMethods.BioB_Free(intPtrXML);
                 }
             }
 
@@ -127,7 +127,7 @@ namespace BrivoVik.BioBaseDotNet
         /// </summary>
         internal override BioBaseError OpenDevice(string deviceId, bool reset)
         {
-            BioBaseError retCode = BioBaseMobileEssentialsUnsafeMethods.BioB_OpenDevice(deviceId);
+            BioBaseError retCode = VirtualSdkUnsafeMethods.BioB_OpenDevice(deviceId);
 
             return retCode;
         }
@@ -137,7 +137,7 @@ namespace BrivoVik.BioBaseDotNet
         /// </summary>
         internal override BioBaseError CloseDevice(string deviceId, bool /*not used*/ sendToStanby)
         {
-            return BioBaseMobileEssentialsUnsafeMethods.BioB_CloseDevice(deviceId);
+            return VirtualSdkUnsafeMethods.BioB_CloseDevice(deviceId);
         }
 
         /// <summary>
@@ -199,13 +199,13 @@ namespace BrivoVik.BioBaseDotNet
         internal override BioBaseError RegisterDeviceCallback(string deviceId, IntPtr context, BioBaseEvent eventType,
                                                               BioDevice.DataAvailableCallback callback)
         {
-            return BioBaseMobileEssentialsUnsafeMethods.BioB_RegisterDeviceCallback(deviceId, context, eventType, callback);
+            return VirtualSdkUnsafeMethods.BioB_RegisterDeviceCallback(deviceId, context, eventType, callback);
         }
 
         internal override BioBaseError RegisterDeviceCallback(string deviceId, IntPtr context, BioBaseEvent eventType,
                                                               BioDevice.OutputCommandCompleteCallback callback)
         {
-            return BioBaseMobileEssentialsUnsafeMethods.BioB_RegisterDeviceCallback(deviceId, context, eventType, callback);
+            return VirtualSdkUnsafeMethods.BioB_RegisterDeviceCallback(deviceId, context, eventType, callback);
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace BrivoVik.BioBaseDotNet
         {
             IntPtr intPtrXML;
 
-            BioBaseError retCode = BioBaseMobileEssentialsUnsafeMethods.BioB_GetProperties(deviceId, out intPtrXML);
+            BioBaseError retCode = VirtualSdkUnsafeMethods.BioB_GetProperties(deviceId, out intPtrXML);
 
             xml = String.Empty;
 
@@ -232,7 +232,7 @@ namespace BrivoVik.BioBaseDotNet
                 }
                 finally
                 {
-                    BioBaseMobileEssentialsUnsafeMethods.BioB_Free(intPtrXML);
+                    VirtualSdkUnsafeMethods.BioB_Free(intPtrXML);
                 }
             }
 
@@ -241,7 +241,7 @@ namespace BrivoVik.BioBaseDotNet
 
         internal override BioBaseError SetProperties(string deviceId, string xml)
         {
-            return BioBaseMobileEssentialsUnsafeMethods.BioB_SetProperties(deviceId, xml);
+            return VirtualSdkUnsafeMethods.BioB_SetProperties(deviceId, xml);
         }
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace BrivoVik.BioBaseDotNet
         {
             IntPtr intPtrValue;
 
-            BioBaseError retCode = BioBaseMobileEssentialsUnsafeMethods.BioB_GetProperty(deviceId, propertyName, out intPtrValue);
+            BioBaseError retCode = VirtualSdkUnsafeMethods.BioB_GetProperty(deviceId, propertyName, out intPtrValue);
 
             value = String.Empty;
 
@@ -267,7 +267,7 @@ namespace BrivoVik.BioBaseDotNet
                 }
                 finally
                 {
-                    BioBaseMobileEssentialsUnsafeMethods.BioB_Free(intPtrValue);
+                    VirtualSdkUnsafeMethods.BioB_Free(intPtrValue);
                 }
             }
 
@@ -276,14 +276,14 @@ namespace BrivoVik.BioBaseDotNet
 
         internal override BioBaseError SetProperty(string deviceId, string propertyName, string value)
         {
-            BioBaseError retCode = BioBaseMobileEssentialsUnsafeMethods.BioB_SetProperty(deviceId, propertyName, value);
+            BioBaseError retCode = VirtualSdkUnsafeMethods.BioB_SetProperty(deviceId, propertyName, value);
 
             return retCode;
         }
 
         internal override BioBaseError CancelAcquisition(string deviceId)
         {
-            return BioBaseMobileEssentialsUnsafeMethods.BioB_CancelAcquisition(deviceId);
+            return VirtualSdkUnsafeMethods.BioB_CancelAcquisition(deviceId);
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace BrivoVik.BioBaseDotNet
 
         internal override BioBaseError SetOutputData(string deviceId, BioBaseDeviceOutputData outputData)
         {
-            return BioBaseMobileEssentialsUnsafeMethods.BioB_SetOutputData(deviceId, outputData);
+            return VirtualSdkUnsafeMethods.BioB_SetOutputData(deviceId, outputData);
         }
 
         internal override BioBaseError SetVisualizationWindow(string deviceId, IntPtr windowHandle,
@@ -324,7 +324,7 @@ namespace BrivoVik.BioBaseDotNet
         /// </summary>
         internal override BioBaseError Free(IntPtr ptrLPWStr)
         {
-            return BioBaseMobileEssentialsUnsafeMethods.BioB_Free(ptrLPWStr);
+            return VirtualSdkUnsafeMethods.BioB_Free(ptrLPWStr);
         }
 
         /// <summary>

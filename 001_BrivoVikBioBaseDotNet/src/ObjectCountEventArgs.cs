@@ -5,4 +5,14 @@ namespace BrivoVik.BioBaseDotNet
     /// </summary>
     public delegate void ObjectCountEventHandler(object sender,
         ObjectCountEventArgs e);
+
+    public class ObjectCountEventArgs : System.EventArgs
+    {
+        public ObjectCountEventArgs(ObjectCountCode objectCount)
+        {
+            ObjectCount = objectCount;
+        }
+
+        public ObjectCountCode ObjectCount { get; private set; }
+    }
 }

@@ -5,4 +5,17 @@ namespace BrivoVik.BioBaseDotNet
     /// value.
     /// </summary>
     public delegate void ObjectQualityEventHandler(object sender, ObjectQualityEventArgs e);
+
+    /// <summary>
+    /// One quality code for each object the scanner sees.
+    /// </summary>
+    public class ObjectQualityEventArgs : System.EventArgs
+    {
+        public ObjectQualityEventArgs(ObjectQualityCode[] qualities)
+        {
+            Qualities = qualities;
+        }
+
+        public ObjectQualityCode[] Qualities { get; private set; }
+    }
 }

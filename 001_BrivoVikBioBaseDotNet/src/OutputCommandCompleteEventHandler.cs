@@ -6,4 +6,8 @@ namespace BrivoVik.BioBaseDotNet
     /// <param name="sender"></param>
     /// <param name="e"></param>
     public delegate void OutputCommandCompletedEventHandler(object sender, OutputCommandCompletedEventArgs e);
+
+    public class OutputCommandCompletedEventArgs : System.EventArgs
+    {
+    }
 }
