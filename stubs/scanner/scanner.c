@@ -374,7 +374,6 @@ int BioB_Open(void)
     const char *unplug = getenv("BIOB_UNPLUG_FILE");
     s.present = !(unplug && access(unplug, F_OK) == 0);
     s.opened = s.acquiring = 0;
-    memset(s.callbacks, 0, sizeof s.callbacks);
     s.nprops = 0;
     set_prop("DEVICE_NAME", s.model, 1);
     set_prop("DEVICE_SERIAL_NUMBER", s.serial, 1);
@@ -401,6 +400,7 @@ int BioB_Close(void)
     }
     s.opened = 0;
     s.api_open = 0;
+    memset(s.callbacks, 0, sizeof s.callbacks);
     return BIOB_SUCCESS;
 }
 
