@@ -38,7 +38,8 @@ namespace TTraceService
             _ok = new Button();
             SuspendLayout();
 
-            _logo.Image = Properties.Resources.about;
+            // A copy: Mono draws a bitmap read from the resources only once it is copied.
+            _logo.Image = new Bitmap(Properties.Resources.about);
             _logo.Location = new Point(12, 12);
             _logo.Size = new Size(64, 64);
 
