@@ -149,15 +149,15 @@ namespace BrivoVik.BioBaseDotNet
         {
             m_SdkWrapper.CheckResult(m_SdkWrapper.OpenDevice(m_DeviceId, reset));
             m_IsOpen = true;
-            Register(BioBaseEvent.InitProgress, m_InitProgressCallback);
-            Register(BioBaseEvent.AcquisitionStarted, m_AcquisitionStartedCallback);
-            Register(BioBaseEvent.AcquisitionCompleted, m_AcquisitionCompletedCallback);
-            Register(BioBaseEvent.DataAvailable, m_DataAvailableCallback);
-            Register(BioBaseEvent.BiomObjectQuality, m_ObjectQualityCallback);
-            Register(BioBaseEvent.BiomObjectCount, m_ObjectCountCallback);
-            Register(BioBaseEvent.ScannerUserInput, m_UserInputCallback);
-            Register(BioBaseEvent.BiomObjectDetected, m_ObjectPresentCallback);
-            Register(BioBaseEvent.ScannerUserOutput, m_OutputCommandCompleteCallback);
+            m_SdkWrapper.CheckResult(m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, BioBaseEvent.InitProgress, m_InitProgressCallback));
+            m_SdkWrapper.CheckResult(m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, BioBaseEvent.AcquisitionStarted, m_AcquisitionStartedCallback));
+            m_SdkWrapper.CheckResult(m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, BioBaseEvent.AcquisitionCompleted, m_AcquisitionCompletedCallback));
+            m_SdkWrapper.CheckResult(m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, BioBaseEvent.DataAvailable, m_DataAvailableCallback));
+            m_SdkWrapper.CheckResult(m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, BioBaseEvent.BiomObjectQuality, m_ObjectQualityCallback));
+            m_SdkWrapper.CheckResult(m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, BioBaseEvent.BiomObjectCount, m_ObjectCountCallback));
+            m_SdkWrapper.CheckResult(m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, BioBaseEvent.ScannerUserInput, m_UserInputCallback));
+            m_SdkWrapper.CheckResult(m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, BioBaseEvent.BiomObjectDetected, m_ObjectPresentCallback));
+            m_SdkWrapper.CheckResult(m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, BioBaseEvent.ScannerUserOutput, m_OutputCommandCompleteCallback));
             LoadProperties();
         }
 
@@ -218,28 +218,6 @@ namespace BrivoVik.BioBaseDotNet
         {
             if (!m_IsOpen)
                 throw new BioBaseException(string.Format(BrivoVik.BioBaseDotNet.Properties.Resources.DeviceNotOpen, m_DeviceId));
-        }
-
-        private void Register(BioBaseEvent eventType, Delegate callback)
-        {
-            BioBaseError result;
-            if (callback is InitProgressCallback)
-                result = m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, eventType, (InitProgressCallback)callback);
-            else if (callback is BioBaseCallback)
-                result = m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, eventType, (BioBaseCallback)callback);
-            else if (callback is DataAvailableCallback)
-                result = m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, eventType, (DataAvailableCallback)callback);
-            else if (callback is ObjectQualityCallback)
-                result = m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, eventType, (ObjectQualityCallback)callback);
-            else if (callback is ObjectCountCallback)
-                result = m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, eventType, (ObjectCountCallback)callback);
-            else if (callback is UserInputCallback)
-                result = m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, eventType, (UserInputCallback)callback);
-            else if (callback is ObjectPresentCallback)
-                result = m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, eventType, (ObjectPresentCallback)callback);
-            else
-                result = m_SdkWrapper.RegisterDeviceCallback(m_DeviceId, IntPtr.Zero, eventType, (OutputCommandCompleteCallback)callback);
-            m_SdkWrapper.CheckResult(result);
         }
 
         /// <summary>
