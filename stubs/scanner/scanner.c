@@ -80,7 +80,6 @@ static struct {
     char id[128], model[128], serial[128], modality[32];
     bchar wid[128];
     int present, opened, acquiring, cancel, override_request;
-    int position, impression;
     struct prop props[MAX_PROPS];
     int nprops;
     void *callbacks[EV_COUNT];
@@ -573,8 +572,6 @@ int BioB_BeginAcquisitionProcess(const bchar *id, int position, int impression)
     if (e == BIOB_SUCCESS) {
         s.acquiring = 1;
         s.cancel = s.override_request = 0;
-        s.position = position;
-        s.impression = impression;
     }
     struct prop *objects = find_prop("AUTOCAPTURE_NUM_RQD_OBJECTS");
     record("acquire %d %d %s\n", position, impression, objects ? objects->value : "1");
