@@ -97,8 +97,9 @@ namespace Tests
             _dm.Dispose();
             _dm = new DeviceManager(_dmPort, 30);
 
-            // the back end starts again and finds the new manager
+            // the back end starts again, finds the new manager and announces its device again
             Assert.NotNull(_dm.WaitFor("<Connect", 20000));
+            Assert.NotNull(_dm.WaitFor("<Arrival"));
         }
 
         [Theory]
@@ -118,6 +119,8 @@ namespace Tests
             Assert.Contains("<Removal deviceURI=\"" + Uri(0) + "\" />", _dm.WaitFor("<Removal"));
             File.Delete(Path.Combine(_folder, "unplugged"));
             Assert.Contains("deviceURI=\"" + Uri(1) + "\"", _dm.WaitFor("<Arrival"));
+            // the replugged device takes commands
+            Assert.Contains("<Return value=", Command(() => _dm.Subscribe(Category.feedback)));
         }
 
         [Theory]
@@ -256,7 +259,7 @@ namespace Tests
         [Fact]
         public void ResetRepublishesAndShutdownDisposes()
         {
-            Start("lscan");
+            Start("lscan", heartBeat: 1);
 
             _dm.ResetDevice();
             Assert.Contains("deviceURI=\"" + Uri(1) + "\"", _dm.WaitFor("<Arrival"));
@@ -265,6 +268,11 @@ namespace Tests
             Assert.Contains("<Return value=\"Success\" failureReason=\"Unknown\" />", _dm.WaitFor("<DeviceManagerCommandResponse"));
             Thread.Sleep(300);
             Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", _base + 1));
+
+            // losing the manager then disposes the back end a second time, and it starts again
+            _dm.Dispose();
+            _dm = new DeviceManager(_dmPort, 30);
+            Assert.NotNull(_dm.WaitFor("<Arrival", 20000));
         }
 
         [Fact]

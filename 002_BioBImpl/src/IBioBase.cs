@@ -27,6 +27,10 @@ namespace BioBImpl
 
         void Dispose();
         /// <summary>
+        /// Begins publishing the connected devices; called once the handlers are attached.
+        /// </summary>
+        void Start();
+        /// <summary>
         /// Returns an int status or handle; objCount gives how many objects to capture at the given
         /// position.
         /// </summary>

@@ -44,8 +44,8 @@ namespace BioBImpl
 
         /// <summary>
         /// The order matters: the library is opened before callbacks are built and API properties
-        /// are read. Device enumeration then runs on a background worker, so construction does not
-        /// wait for devices to be opened.
+        /// are read. Device enumeration runs on a background worker once Start is called, so
+        /// construction does not wait for devices to be opened.
         /// </summary>
         protected IseBioBase(int baseport)
         {
@@ -62,7 +62,6 @@ namespace BioBImpl
             this.Properties = bb.ApiProperties;
             this._deviceEnumerator = new BackgroundWorker();
             this._deviceEnumerator.DoWork += new DoWorkEventHandler(this.DeviceEnumerator_DoWork);
-            this._deviceEnumerator.RunWorkerAsync();
         }
 
         ~IseBioBase()
@@ -75,6 +74,14 @@ namespace BioBImpl
         {
             this.Dispose(true);
             GC.SuppressFinalize(this);
+        }
+
+        /// <summary>
+        /// Starts publishing the devices which are already connected.
+        /// </summary>
+        public void Start()
+        {
+            this._deviceEnumerator.RunWorkerAsync();
         }
 
         /// <summary>
@@ -644,8 +651,7 @@ namespace BioBImpl
 
         #region factory
         /// <summary>
-        /// The constructor is protected, so instances are made here. Enumeration is already running
-        /// when this returns.
+        /// The constructor is protected, so instances are made here. Enumeration begins with Start.
         /// </summary>
         public static IseBioBase Factory(int baseport)
         {

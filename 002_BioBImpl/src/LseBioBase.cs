@@ -62,6 +62,13 @@ namespace BioBImpl
 
             _deviceEnumerator = new BackgroundWorker();
             _deviceEnumerator.DoWork += new DoWorkEventHandler(DeviceEnumerator_DoWork);
+        }
+
+        ///
+        /// Start publishing the devices which are already connected
+        /// 
+        public void Start()
+        {
             _deviceEnumerator.RunWorkerAsync();
         }
         

@@ -53,8 +53,8 @@ namespace BioBImpl {
 				// Default base port 49100 is used when BasePort is unset, empty or not numeric.
 				_bba = IseBioBase.Factory(ReadBasePort(49100));
 			}
-			// Handlers are attached only after the factory returns, so events raised during
-			// construction of _bba reach none of them.
+			// Handlers are attached before _bba starts publishing its devices, so each arrival
+			// reaches them.
 			_bba.DeviceConnected += bba_DeviceConnected;
 			_bba.DeviceRemoved += bba_DeviceRemoved;
 			_bba.RequestReceived += bba_RequestReceived;
@@ -63,6 +63,7 @@ namespace BioBImpl {
 
 			_bba.DataRequested += bba_DataRequested;
 			_bba.VideoRequested += bba_VideoRequested;
+			_bba.Start();
 		}
 
 		~UidaiImplHelper() {

@@ -59,6 +59,7 @@ namespace VendorDeviceManager
                         _listener.Disconnect(false);
                     }
                     catch (SocketException) { }
+                    catch (ObjectDisposedException) { }
                     _listener.Close(5000);
                 }
 

@@ -31,6 +31,7 @@ namespace VendorDeviceManager
                     Handler.Disconnect(false);
                 }
                 catch (SocketException) { }
+                catch (ObjectDisposedException) { }
                 Handler.Close();
             }
         }

@@ -148,7 +148,17 @@ namespace DeviceManagerStandIn
                 });
             }
             if (request.Arrival != null)
+            {
                 DeviceUri = request.Arrival.deviceURI;
+                DropDevice();
+            }
+        }
+
+        /// <summary>A new or republished device is a new connection.</summary>
+        private void DropDevice()
+        {
+            if (_device != null) _device.Close();
+            _device = null;
         }
 
         private void OnDevice(TcpClient client, string text)
@@ -237,9 +247,7 @@ namespace DeviceManagerStandIn
                 requestId = Guid.NewGuid().ToString(),
                 resetDevice = new DeviceManagerCommand.DeviceManagerCommandRequestResetDevice { deviceURI = DeviceUri },
             });
-            // a republished device is a new connection
-            if (_device != null) _device.Close();
-            _device = null;
+            DropDevice();
         }
 
         public void Shutdown()
