@@ -1,10 +1,13 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Windows.Forms;
 using Libraries.Tracing;
 using Xunit;
 
@@ -43,11 +46,24 @@ namespace Tests
             Directory.CreateDirectory(_folder);
         }
 
+        /// <summary>Closes the open windows of the domain it runs in, as a click on OK would.</summary>
+        public class Windows : MarshalByRefObject
+        {
+            public int Close()
+            {
+                Form[] shown = Application.OpenForms.Cast<Form>().Where(f => f.IsHandleCreated).ToArray();
+                foreach (Form form in shown)
+                    form.Invoke(new MethodInvoker(form.Close));
+                return shown.Length;
+            }
+        }
+
         public void Dispose()
         {
             if (_runner != null)
-            {
                 _runner.Close();
+            if (_domain != null)
+            {
                 Thread.Sleep(300);
                 _domain.Dispose();
             }
@@ -59,9 +75,70 @@ namespace Tests
                 "MaxFileSize", maxFileSize, "FilesToKeep", filesToKeep);
             _runner = _domain.Create<Runner>();
             _runner.Serve();
+            WaitForService();
+        }
+
+        private void WaitForService()
+        {
             // the mailslot and the listener come up on their worker threads
             WaitFor(() => { try { using (new TcpClient("127.0.0.1", _port)) return true; } catch (SocketException) { return false; } });
             Thread.Sleep(300);
+        }
+
+        private void TraceLands(string text)
+        {
+            using (var a = new TTrace("A"))
+                a.TraceInfo(text);
+            WaitFor(() => Log("A.log").Contains(text));
+            Assert.Contains("[Info Low] : " + text, Log("A.log"));
+        }
+
+        [Fact]
+        public void InteractiveModeReceivesWhileTheAboutBoxIsOpen()
+        {
+            _domain = new ConfiguredDomain("Folder", _folder, "HttpPort", _port.ToString());
+            var main = new Thread(() => _domain.Execute(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TTraceService.exe"), "-d"));
+            main.Start();
+            WaitForService();
+
+            TraceLands("while the box is open");
+
+            // closing the box stops the receiver and returns Main
+            Windows windows = _domain.Create<Windows>();
+            WaitFor(() => windows.Close() > 0);
+            Assert.True(main.Join(5000));
+            WaitFor(() => !File.Exists(Mailslot));
+            Assert.False(File.Exists(Mailslot));
+        }
+
+        private static string Mailslot
+        {
+            get { return Path.Combine(Environment.GetEnvironmentVariable("MAILSLOT_DIR") ?? "/tmp", "548TRACE"); }
+        }
+
+        [Fact]
+        public void ServiceStartsAndStopsUnderMonoService()
+        {
+            // the service's folder: the program, its libraries and its settings
+            string service = Path.Combine(_folder, "service");
+            Directory.CreateDirectory(service);
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "System.*.dll").Concat(new[] { "TTraceService.exe" }))
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(service, Path.GetFileName(file)));
+            File.WriteAllText(Path.Combine(service, "TTraceService.exe.config"), "<?xml version=\"1.0\"?><configuration><appSettings>"
+                + "<add key=\"Folder\" value=\"" + _folder + "\" /><add key=\"HttpPort\" value=\"" + _port + "\" /></appSettings></configuration>");
+
+            // Main, with no arguments, hands the service to mono-service, which calls OnStart
+            using (Process process = Process.Start(new ProcessStartInfo("mono-service",
+                "--no-daemon -l:" + Path.Combine(service, "lock") + " -d:" + service + " TTraceService.exe") { UseShellExecute = false }))
+            {
+                WaitForService();
+                TraceLands("while the service runs");
+
+                // stopping it calls OnStop, and the service ends
+                Process.Start("kill", process.Id.ToString()).WaitForExit();
+                Assert.True(process.WaitForExit(10000));
+                Assert.Equal(0, process.ExitCode);
+            }
         }
 
         private static void WaitFor(Func<bool> condition)
@@ -120,11 +197,15 @@ namespace Tests
                 a.TraceError("disk {0} failed", 2);
                 a.TraceInfoHigh("connected");
                 b.TraceInfo("first line\r\nsecond line");
+                // a burst with no pause queues every trace
+                for (int i = 0; i < 100; i++)
+                    a.TraceInfo("burst {0};", i);
             }
-            WaitFor(() => Log("B.log").Contains("second line"));
+            WaitFor(() => Log("B.log").Contains("second line") && Log("A.log").Contains("burst 99;"));
 
             Assert.Contains("[Error]    : disk 2 failed", Log("A.log"));
             Assert.Contains("[Info High]: connected", Log("A.log"));
+            Assert.Equal(Enumerable.Range(0, 100).Select(i => "burst " + i + ";"), Regex.Matches(Log("A.log"), "burst \\d+;").Cast<Match>().Select(m => m.Value));
             string[] bLines = Log("B.log").Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal(2, bLines.Length);
             Assert.EndsWith("[Info Low] : first line", bLines[0]);

@@ -133,11 +133,12 @@ void *CreateFile(const char *name, unsigned int access, unsigned int share, void
     (void)access; (void)share; (void)attributes; (void)disposition; (void)flags; (void)template_file;
     char path[512];
     slot_path(name, path, sizeof path);
-    /* Non-blocking: with no reader the open fails, and a full FIFO drops the message. */
+    /* The non-blocking open fails when no receiver runs; once open, writes block while the FIFO
+     * is full, so a burst is queued as a mailslot queues it. */
     int fd = open(path, O_WRONLY | O_NONBLOCK | O_CLOEXEC);
     if (fd < 0)
         return INVALID_HANDLE_VALUE;
-    fcntl(fd, F_SETFL, fcntl(fd, F_GETFL) | O_DIRECT);
+    fcntl(fd, F_SETFL, (fcntl(fd, F_GETFL) & ~O_NONBLOCK) | O_DIRECT);
     return (void *)(intptr_t)fd;
 }
 
