@@ -296,7 +296,11 @@ namespace Tests
                 "<StatusLeds><Led>FlatLED3</Led><Led>FlatLED4</Led><Led>FlatLED7</Led><Led>FlatLED8</Led><Led>S1_GREEN_B1</Led><Led>S1_GREEN_B2</Led>"
                     + "<Led>S2_GREEN_B1</Led><Led>S2_GREEN_B2</Led><Led>S2_RED_B1</Led><Led>S2_RED_B2</Led></StatusLeds>",
                 "<Beeper Pattern=\"3\" Volume=\"10\" />",
+                // the thumbs still lie on the platen, then the data is published, then they are lifted
+                "<StatusLeds><Led>FlatLED3</Led><Led>FlatLED4</Led><Led>FlatLED7</Led><Led>FlatLED8</Led><Led>GreenThumb</Led><Led>GreenIndex</Led>"
+                    + "<Led>GreenMiddle</Led><Led>GreenRing</Led></StatusLeds>",
                 "<StatusLeds><Led>NONE</Led></StatusLeds>",
+                "<StatusLeds><Led>FlatLED3</Led><Led>FlatLED4</Led><Led>FlatLED7</Led><Led>FlatLED8</Led></StatusLeds>",
             }, outputs.Skip(3).ToArray());
         }
 

@@ -27,7 +27,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("BIOB_CAPTURE_MS", "300");
             Environment.SetEnvironmentVariable("BIOB_MODEL", "L SCAN GUARDIAN");
             Environment.SetEnvironmentVariable("BIOB_MODALITY", "FingerHand");
-            foreach (string name in new[] { "BIOB_QUALITY", "BIOB_FAIL", "BIOB_FAIL_CODE", "BIOB_PROPERTIES_LAYOUT", "BIOB_RECORD", "BIOB_DATA_STATUS" })
+            foreach (string name in new[] { "BIOB_QUALITY", "BIOB_FAIL", "BIOB_FAIL_CODE", "BIOB_PROPERTIES_LAYOUT", "BIOB_RECORD", "BIOB_DATA_STATUS", "BIOB_USER_INPUT" })
                 Environment.SetEnvironmentVariable(name, null);
         }
 
@@ -147,20 +147,35 @@ namespace Tests
         public void AcquisitionRaisesItsEventsAndDeliversTheData()
         {
             Environment.SetEnvironmentVariable("BIOB_QUALITY", "1,3");
+            Environment.SetEnvironmentVariable("BIOB_USER_INPUT", "F1");
             BioDevice device = OpenDevice();
             var live = new System.Collections.Concurrent.ConcurrentQueue<bool>();
+            var present = new System.Collections.Concurrent.ConcurrentQueue<DeviceDectionAreaState>();
             ObjectQualityCode[] qualities = null;
+            ObjectCountCode? count = null;
+            float progress = 0;
+            string keys = null;
             DataAvailableEventArgs data = null;
             var done = new ManualResetEvent(false);
             device.LiveState += (s, e) => live.Enqueue(e.Live);
+            device.InitProgress += (s, e) => progress = e.Progress;
             device.ObjectQuality += (s, e) => qualities = e.Qualities;
-            device.DataAvailable += (s, e) => { data = e; done.Set(); };
+            device.ObjectCount += (s, e) => count = e.ObjectCount;
+            device.UserInput += (s, e) => keys = e.PressedKeys;
+            device.DataAvailable += (s, e) => data = e;
+            device.BiometricObjectPresent += (s, e) => { present.Enqueue(e.State); if (e.State == DeviceDectionAreaState.DetectionAreaClear) done.Set(); };
 
             device.BeginAcquisition(BiometricPosition.RightFourFingers, ImpressionType.FingerFlat);
 
             Assert.True(done.WaitOne(5000));
+            Assert.Equal(1f, progress);
             Assert.Equal(new[] { true, false }, live.ToArray());
             Assert.Equal(new[] { ObjectQualityCode.Good, ObjectQualityCode.TooDark }, qualities);
+            // two objects where one is required
+            Assert.Equal(ObjectCountCode.TooManyObjects, count);
+            Assert.Equal("F1", keys);
+            // the object lies on the platen when the capture completes, and is lifted after it
+            Assert.Equal(new[] { DeviceDectionAreaState.ClearObjectFromDetectionArea, DeviceDectionAreaState.DetectionAreaClear }, present.ToArray());
             Assert.Equal(_image, data.Data);
             Assert.Equal(BioBaseError.BIOB_SUCCESS, data.Status);
             Assert.True(data.IsFinal);

@@ -9,6 +9,7 @@
  *   BIOB_DEVICE_ID, BIOB_MODEL, BIOB_SERIAL, BIOB_MODALITY, BIOB_FIRMWARE  the device
  *   BIOB_IMAGE        file whose bytes are the preview frames and the captured image
  *   BIOB_QUALITY      object quality states reported during capture, e.g. "1,8,1" (default: all good)
+ *   BIOB_USER_INPUT   text reported once during capture as the keys pressed on the scanner
  *   BIOB_CAPTURE_MS   time after which a capture completes on its own (default 1000)
  *   BIOB_DATA_STATUS  status the captured data is delivered with (default 0)
  *   BIOB_UNPLUG_FILE  while this file exists the device is unplugged (watched every 100 ms)
@@ -38,7 +39,6 @@ enum {
 #define BIOB_SUCCESS 0
 #define BIOB_FAILURE (-1)
 #define BIOB_INVALID_PARAM_VALUE (-0x20 + 1)
-#define BIOB_NOT_SUPPORTED (-0x20 + 3)
 #define BIOB_NULL_POINTER (-0x20 + 7)
 #define BIOB_INVALID_PROPNAME (-0x20 + 8)
 #define BIOB_NODEVICE (-0x80 + 4)
@@ -70,6 +70,11 @@ typedef void (*cb_plain)(const bchar *id, void *ctx, void *p);
 typedef void (*cb_data)(const bchar *id, void *ctx, int status, BioBData *data, int objects);
 typedef void (*cb_quality)(const bchar *id, void *ctx, int *states, int count);
 typedef void (*cb_count)(int count, void *ctx);
+typedef void (*cb_state)(const bchar *id, void *ctx, int state);
+typedef void (*cb_progress)(const bchar *id, void *ctx, int scan_type, float progress);
+
+enum { OBJECT_COUNT_OK, TOO_MANY_OBJECTS, TOO_FEW_OBJECTS };
+enum { CLEAR_OBJECT_FROM_DETECTION_AREA, DETECTION_AREA_CLEAR };
 
 #define MAX_PROPS 96
 struct prop { char name[64]; char value[256]; int read_only; };
@@ -80,6 +85,7 @@ static struct {
     char id[128], model[128], serial[128], modality[32];
     bchar wid[128];
     int present, opened, acquiring, cancel, override_request;
+    int running;    /* acquisition threads not yet ended */
     struct prop props[MAX_PROPS];
     int nprops;
     void *callbacks[EV_COUNT];
@@ -224,6 +230,13 @@ static void raise_plain(int event)
         cb(s.wid, s.contexts[event], NULL);
 }
 
+static void raise_state(int event, int state)
+{
+    cb_state cb = (cb_state)callback(event);
+    if (cb)
+        cb(s.wid, s.contexts[event], state);
+}
+
 static void raise_count(void)
 {
     cb_count cb = (cb_count)callback(EV_DEVICE_COUNT);
@@ -254,7 +267,9 @@ static int stopped(void)
     return stop;
 }
 
-/* One acquisition: started, preview frames, object quality, then completion and the data. */
+/* One acquisition: the sensor readied, started, preview frames, object quality and count, the
+ * user's input, then completion, the object detected and the data; once it has ended, the
+ * object is lifted. */
 static void *acquire(void *arg)
 {
     (void)arg;
@@ -267,6 +282,9 @@ static void *acquire(void *arg)
         objects = atoi(p->value);
     pthread_mutex_unlock(&s.lock);
 
+    cb_progress pcb = (cb_progress)callback(EV_INIT_PROGRESS);
+    for (int step = 1; step <= 4 && pcb; step++)
+        pcb(s.wid, s.contexts[EV_INIT_PROGRESS], 0, step / 4.0f);
     raise_plain(EV_ACQUISITION_STARTED);
     for (int i = 0; i < 3 && !stopped(); i++) {
         BioBData frame = { image, size, 0, 0, NULL, NULL };
@@ -288,6 +306,16 @@ static void *acquire(void *arg)
     cb_quality qcb = (cb_quality)callback(EV_OBJECT_QUALITY);
     if (qcb && !stopped())
         qcb(s.wid, s.contexts[EV_OBJECT_QUALITY], states, count);
+    if (!stopped())
+        raise_state(EV_OBJECT_COUNT, count == objects ? OBJECT_COUNT_OK : count > objects ? TOO_MANY_OBJECTS : TOO_FEW_OBJECTS);
+
+    const char *input = getenv("BIOB_USER_INPUT");
+    cb_plain icb = (cb_plain)callback(EV_USER_INPUT);
+    if (input && *input && icb && !stopped()) {
+        bchar *keys = widen(input);
+        icb(s.wid, s.contexts[EV_USER_INPUT], keys);
+        free(keys);
+    }
 
     int wait = atoi(env("BIOB_CAPTURE_MS", "1000"));
     for (int waited = 0; waited < wait && !stopped(); waited += 10) {
@@ -299,8 +327,10 @@ static void *acquire(void *arg)
         sleep_ms(10);
     }
 
-    if (!stopped()) {
+    int completed = !stopped();
+    if (completed) {
         raise_plain(EV_ACQUISITION_COMPLETED);
+        raise_state(EV_OBJECT_DETECTED, CLEAR_OBJECT_FROM_DETECTION_AREA);
         BioBData data = { image, size, 1, 1, NULL, NULL };
         cb_data dcb = (cb_data)callback(EV_DATA_AVAILABLE);
         if (dcb)
@@ -310,10 +340,15 @@ static void *acquire(void *arg)
     pthread_mutex_lock(&s.lock);
     s.acquiring = 0;
     pthread_mutex_unlock(&s.lock);
+    if (completed && !stopped())
+        raise_state(EV_OBJECT_DETECTED, DETECTION_AREA_CLEAR);
+    pthread_mutex_lock(&s.lock);
+    s.running--;
+    pthread_mutex_unlock(&s.lock);
     return NULL;
 }
 
-/* Cancels a running acquisition and waits for its thread, unless called from that thread. */
+/* Cancels a running acquisition and waits for its threads, unless called from one. */
 static void stop_acquisition(void)
 {
     pthread_mutex_lock(&s.lock);
@@ -323,7 +358,7 @@ static void stop_acquisition(void)
         return;
     for (int i = 0; i < 500; i++) {
         pthread_mutex_lock(&s.lock);
-        int running = s.acquiring;
+        int running = s.running;
         pthread_mutex_unlock(&s.lock);
         if (!running)
             break;
@@ -478,7 +513,6 @@ static int query(const bchar *id, int *flag, int value)
 }
 
 int BioB_IsDeviceOpened(const bchar *id, int *open) { FAIL_IF_ASKED("BioB_IsDeviceOpened"); return query(id, open, s.opened); }
-int BioB_IsDeviceReady(const bchar *id, int *ready) { FAIL_IF_ASKED("BioB_IsDeviceReady"); return query(id, ready, s.opened); }
 int BioB_IsDeviceAcquiring(const bchar *id, int *live) { FAIL_IF_ASKED("BioB_IsDeviceAcquiring"); return query(id, live, s.acquiring); }
 
 int BioB_RegisterDeviceCallback(const bchar *id, void *context, int event, void *cb)
@@ -521,30 +555,6 @@ int BioB_GetProperties(const bchar *id, void **xml)
     return answer(&t, xml);
 }
 
-int BioB_SetProperties(const bchar *id, const bchar *xml)
-{
-    (void)id; (void)xml;
-    return BIOB_NOT_SUPPORTED;
-}
-
-int BioB_GetProperty(const bchar *id, const bchar *name, void **value)
-{
-    FAIL_IF_ASKED("BioB_GetProperty");
-    char key[64];
-    narrow(name, key, sizeof key);
-    if (!is_device(id))
-        return BIOB_NODEVICE;
-    pthread_mutex_lock(&s.lock);
-    struct prop *p = find_prop(key);
-    struct text t = { 0 };
-    if (p)
-        add(&t, "%s", p->value);
-    pthread_mutex_unlock(&s.lock);
-    if (!p)
-        return BIOB_INVALID_PROPNAME;
-    return answer(&t, value);
-}
-
 int BioB_SetProperty(const bchar *id, const bchar *name, const bchar *value)
 {
     FAIL_IF_ASKED("BioB_SetProperty");
@@ -571,6 +581,7 @@ int BioB_BeginAcquisitionProcess(const bchar *id, int position, int impression)
     int e = !s.opened ? BIOB_NOTINITIALIZED : s.acquiring ? BIOB_CAPTUREINPROGRESS : BIOB_SUCCESS;
     if (e == BIOB_SUCCESS) {
         s.acquiring = 1;
+        s.running++;
         s.cancel = s.override_request = 0;
     }
     struct prop *objects = find_prop("AUTOCAPTURE_NUM_RQD_OBJECTS");
@@ -632,12 +643,6 @@ int BioB_SetVisualizationWindow(const bchar *id, void *window, const bchar *name
     (void)window; (void)name; (void)os;
     FAIL_IF_ASKED("BioB_SetVisualizationWindow");
     return is_device(id) ? BIOB_SUCCESS : BIOB_NODEVICE;
-}
-
-int BioB_RenderGraphics(const bchar *id, const bchar *xml)
-{
-    (void)id; (void)xml;
-    return BIOB_NOT_SUPPORTED;
 }
 
 int BioB_Free(void *p)
