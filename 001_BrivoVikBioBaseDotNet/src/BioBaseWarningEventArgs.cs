@@ -5,11 +5,16 @@ namespace BrivoVik.BioBaseDotNet
     /// </summary>
     public class BioBaseWarningEventArgs : System.EventArgs
     {
+        private string m_Message;
+
         public BioBaseWarningEventArgs(string message)
         {
-            Message = message;
+            m_Message = message;
         }
 
-        public string Message { get; private set; }
+        public string Message
+        {
+            get { return m_Message; }
+        }
     }
 }

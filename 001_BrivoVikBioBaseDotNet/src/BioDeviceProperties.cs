@@ -254,4 +254,12 @@ namespace BrivoVik.BioBaseDotNet {
         internal IrisDeviceProperties(BioDevice device) : base(device) {
         }			
     }
+
+    public class FacialCaptureDeviceProperties : DeviceProperties
+    {
+        internal FacialCaptureDeviceProperties(BioDevice device)
+            : base(device)
+        {
+        }
+    }
 }

@@ -9,11 +9,16 @@ namespace BrivoVik.BioBaseDotNet
 
     public class BiometricObjectPresentEventArgs : System.EventArgs
     {
+        private DeviceDectionAreaState m_State;
+
         public BiometricObjectPresentEventArgs(DeviceDectionAreaState state)
         {
-            State = state;
+            m_State = state;
         }
 
-        public DeviceDectionAreaState State { get; private set; }
+        public DeviceDectionAreaState State
+        {
+            get { return m_State; }
+        }
     }
 }

@@ -14,23 +14,44 @@ namespace BrivoVik.BioBaseDotNet
     /// </summary>
     public class DataAvailableEventArgs : System.EventArgs
     {
+        private BioBaseError m_Status;
+        private byte[] m_Data;
+        private DataFormat m_Format;
+        private bool m_IsFinal;
+        private int m_DetectedObjects;
+
         public DataAvailableEventArgs(BioBaseError status, byte[] data, DataFormat format, bool isFinal, int detectedObjects)
         {
-            Status = status;
-            Data = data;
-            Format = format;
-            IsFinal = isFinal;
-            DetectedObjects = detectedObjects;
+            m_Status = status;
+            m_Data = data;
+            m_Format = format;
+            m_IsFinal = isFinal;
+            m_DetectedObjects = detectedObjects;
         }
 
-        public BioBaseError Status { get; private set; }
+        public BioBaseError Status
+        {
+            get { return m_Status; }
+        }
 
-        public byte[] Data { get; private set; }
+        public byte[] Data
+        {
+            get { return m_Data; }
+        }
 
-        public DataFormat Format { get; private set; }
+        public DataFormat Format
+        {
+            get { return m_Format; }
+        }
 
-        public bool IsFinal { get; private set; }
+        public bool IsFinal
+        {
+            get { return m_IsFinal; }
+        }
 
-        public int DetectedObjects { get; private set; }
+        public int DetectedObjects
+        {
+            get { return m_DetectedObjects; }
+        }
     }
 }

@@ -12,11 +12,16 @@ namespace BrivoVik.BioBaseDotNet
     /// </summary>
     public class DeviceCountEventArgs : System.EventArgs
     {
+        private int m_Count;
+
         public DeviceCountEventArgs(int count)
         {
-            Count = count;
+            m_Count = count;
         }
 
-        public int Count { get; private set; }
+        public int Count
+        {
+            get { return m_Count; }
+        }
     }
 }

@@ -7,14 +7,23 @@ namespace BrivoVik.BioBaseDotNet
 
     public class InitProgressEventArgs : System.EventArgs
     {
+        private int m_ScanType;
+        private float m_Progress;
+
         public InitProgressEventArgs(int scanType, float progress)
         {
-            ScanType = scanType;
-            Progress = progress;
+            m_ScanType = scanType;
+            m_Progress = progress;
         }
 
-        public int ScanType { get; private set; }
+        public int ScanType
+        {
+            get { return m_ScanType; }
+        }
 
-        public float Progress { get; private set; }
+        public float Progress
+        {
+            get { return m_Progress; }
+        }
     }
 }

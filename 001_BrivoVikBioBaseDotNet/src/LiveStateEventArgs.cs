@@ -10,11 +10,16 @@ namespace BrivoVik.BioBaseDotNet
     /// </summary>
     public class LiveStateEventArgs : System.EventArgs
     {
+        private bool m_Live;
+
         public LiveStateEventArgs(bool live)
         {
-            Live = live;
+            m_Live = live;
         }
 
-        public bool Live { get; private set; }
+        public bool Live
+        {
+            get { return m_Live; }
+        }
     }
 }

@@ -8,11 +8,16 @@ namespace BrivoVik.BioBaseDotNet
 
     public class ObjectCountEventArgs : System.EventArgs
     {
+        private ObjectCountCode m_ObjectCount;
+
         public ObjectCountEventArgs(ObjectCountCode objectCount)
         {
-            ObjectCount = objectCount;
+            m_ObjectCount = objectCount;
         }
 
-        public ObjectCountCode ObjectCount { get; private set; }
+        public ObjectCountCode ObjectCount
+        {
+            get { return m_ObjectCount; }
+        }
     }
 }

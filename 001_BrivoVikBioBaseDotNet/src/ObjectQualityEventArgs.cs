@@ -11,11 +11,16 @@ namespace BrivoVik.BioBaseDotNet
     /// </summary>
     public class ObjectQualityEventArgs : System.EventArgs
     {
+        private ObjectQualityCode[] m_Qualities;
+
         public ObjectQualityEventArgs(ObjectQualityCode[] qualities)
         {
-            Qualities = qualities;
+            m_Qualities = qualities;
         }
 
-        public ObjectQualityCode[] Qualities { get; private set; }
+        public ObjectQualityCode[] Qualities
+        {
+            get { return m_Qualities; }
+        }
     }
 }

@@ -10,11 +10,16 @@ namespace BrivoVik.BioBaseDotNet
     /// </summary>
     public class UserInputEventArgs : System.EventArgs
     {
+        private string m_PressedKeys;
+
         public UserInputEventArgs(string pressedKeys)
         {
-            PressedKeys = pressedKeys;
+            m_PressedKeys = pressedKeys;
         }
 
-        public string PressedKeys { get; private set; }
+        public string PressedKeys
+        {
+            get { return m_PressedKeys; }
+        }
     }
 }
