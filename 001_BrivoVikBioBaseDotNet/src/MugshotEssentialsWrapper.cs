@@ -1,9 +1,12 @@
 namespace BrivoVik.BioBaseDotNet {
   using System;
-  using System.Runtime.InteropServices;
 
-  /// <summary>Wraps external calls of the MugshotEssentials SDK (VirtualSdkUnsafeMethods) and checks return values.</summary>
-  internal class MugshotEssentialsWrapper : BaseSdkWrapper {
+  /// <summary>
+  /// Wraps external calls of the MugshotEssentials SDK (VirtualSdkUnsafeMethods) and checks return
+  /// values. It shares MobileEssentialsWrapper's calls and adds acquisition, visualization and the
+  /// device events.
+  /// </summary>
+  internal class MugshotEssentialsWrapper : MobileEssentialsWrapper {
       internal MugshotEssentialsWrapper() {
       }
 
@@ -25,68 +28,6 @@ namespace BrivoVik.BioBaseDotNet {
         BioBaseError ret = VirtualSdkUnsafeMethods.BioB_Close();
         WriteLogEvent("BioBase.NET " + Name + " Close.", System.Diagnostics.EventLogEntryType.Information);
         return ret;
-      }
-
-      internal override BioBaseError GetApiProperties(out string xml) {
-        IntPtr intPtr;
-        BioBaseError retval = VirtualSdkUnsafeMethods.BioB_GetAPIProperties(out intPtr);
-
-        xml = string.Empty;
-        // Any non-negative status, including warnings, returns a string that must be copied and
-        // then released with BioB_Free.
-        if (retval >= 0) // Skip if return value is less than zero b/c there's no data to read.
-        {
-          try {
-            xml = Marshal.PtrToStringUni(intPtr);
-          } catch (System.ArgumentNullException ane) {
-            // " intPtr is null."
-            throw new BioBaseException(Properties.Resources.BadPropertiesXml, ane);
-          } finally {
-            // Always frees the native string, even when the copy fails, so the buffer is handed
-            // back to the SDK on every path.
-            VirtualSdkUnsafeMethods.BioB_Free(intPtr);
-          }
-        }
-
-        return retval;
-      }
-
-      internal override BioBaseError GetDeviceCount(ref int deviceCount) {
-        return VirtualSdkUnsafeMethods.BioB_GetDeviceCount(ref deviceCount);
-      }
-
-      internal override BioBaseError GetDevicesInfo(out string xml) {
-        IntPtr intPtr;
-        BioBaseError retval = VirtualSdkUnsafeMethods.BioB_GetDevicesInfo(out intPtr);
-
-        xml = string.Empty;
-        if (retval >= 0) // Skip if return value is less than zero b/c there's no data to read.
-        {
-          try {
-            xml = Marshal.PtrToStringUni(intPtr);
-          } catch (System.ArgumentNullException ane) {
-            // " intPtr is null."
-            throw new BioBaseException(Properties.Resources.BadPropertiesXml, ane);
-          } finally {
-            VirtualSdkUnsafeMethods.BioB_Free(intPtr);
-          }
-        }
-
-        return retval;
-      }
-
-      internal override BioBaseError OpenDevice(
-          string deviceId,
-          bool reset) {
-        // The SDK takes no reset flag, so the reset parameter is ignored.
-        return VirtualSdkUnsafeMethods.BioB_OpenDevice(deviceId);
-      }
-
-      internal override BioBaseError CloseDevice(
-          string deviceId,
-          bool sendToStanby) {
-        // The SDK takes no standby flag, so sendToStanby is ignored.
-        return VirtualSdkUnsafeMethods.BioB_CloseDevice(deviceId);
       }
 
       internal override BioBaseError RegisterDeviceCallback(
@@ -120,17 +61,6 @@ namespace BrivoVik.BioBaseDotNet {
           IntPtr context,
           BioBaseEvent eventType,
           BioDevice.BioBaseCallback callback) {
-        return VirtualSdkUnsafeMethods.BioB_RegisterDeviceCallback(
-            deviceId,
-            context,
-            eventType,
-            callback);
-      }
-      internal override BioBaseError RegisterDeviceCallback(
-          string deviceId,
-          IntPtr context,
-          BioBaseEvent eventType,
-          BioDevice.DataAvailableCallback callback) {
         return VirtualSdkUnsafeMethods.BioB_RegisterDeviceCallback(
             deviceId,
             context,
@@ -185,89 +115,12 @@ namespace BrivoVik.BioBaseDotNet {
           string deviceId,
           IntPtr context,
           BioBaseEvent eventType,
-          BioDevice.OutputCommandCompleteCallback callback) {
-        return VirtualSdkUnsafeMethods.BioB_RegisterDeviceCallback(
-            deviceId,
-            context,
-            eventType,
-            callback);
-      }
-      internal override BioBaseError RegisterDeviceCallback(
-          string deviceId,
-          IntPtr context,
-          BioBaseEvent eventType,
           BioDeviceCollector.DeviceCountCallback callback) {
         return VirtualSdkUnsafeMethods.BioB_RegisterDeviceCallback(
             deviceId,
             context,
             eventType,
             callback);
-      }
-
-      internal override BioBaseError GetProperties(
-          string deviceId,
-          out string xml) {
-        IntPtr intPtr;
-        BioBaseError retval = VirtualSdkUnsafeMethods.BioB_GetProperties(deviceId, out intPtr);
-        xml = string.Empty;
-        //
-        // cpp reference:  xml is allocated with CoTaskMemAlloc
-        // free with CoTaskMemFree)
-        //
-        if (retval >= 0) {
-          try {
-            xml = Marshal.PtrToStringUni(intPtr);
-          } catch (System.ArgumentNullException ane) {
-            // " intPtr is null."
-            throw new BioBaseException(Properties.Resources.BadPropertiesXml, ane);
-          } finally {
-            VirtualSdkUnsafeMethods.BioB_Free(intPtr);
-          }
-        }
-
-        return retval;
-      }
-
-      internal override BioBaseError SetProperties(
-          string deviceId,
-          string xml) {
-        return VirtualSdkUnsafeMethods.BioB_SetProperties(deviceId, xml);
-      }
-
-      internal override BioBaseError GetProperty(
-          string deviceId,
-          string propertyName,
-          out string value) {
-        IntPtr intPtr;
-        BioBaseError retval;
-        retval =
-            VirtualSdkUnsafeMethods.BioB_GetProperty(deviceId, propertyName, out intPtr);
-
-        value = string.Empty;
-        if (retval >= 0) {
-          try {
-            value = Marshal.PtrToStringUni(intPtr);
-          } catch (System.ArgumentNullException ane) {
-            // " intPtr is null."
-            throw new BioBaseException(Properties.Resources.PropertyNotAvailable, ane);
-          } finally {
-            VirtualSdkUnsafeMethods.BioB_Free(intPtr);
-          }
-        }
-
-        return retval;
-      }
-
-      internal override BioBaseError SetProperty(
-          string deviceId,
-          string propertyName,
-          string value) {
-        return VirtualSdkUnsafeMethods.BioB_SetProperty(deviceId, propertyName, value);
-      }
-
-      internal override BioBaseError CancelAcquisition(
-          string deviceId) {
-        return VirtualSdkUnsafeMethods.BioB_CancelAcquisition(deviceId);
       }
 
       internal override BioBaseError BeginAcquisitionProcess(
@@ -282,12 +135,6 @@ namespace BrivoVik.BioBaseDotNet {
       internal override BioBaseError RequestAcquisitionOverride(
           string deviceId) {
         return VirtualSdkUnsafeMethods.BioB_RequestAcquisitionOverride(deviceId);
-      }
-
-      internal override BioBaseError SetOutputData(
-          string deviceId,
-          BioBaseDeviceOutputData outputData) {
-        return VirtualSdkUnsafeMethods.BioB_SetOutputData(deviceId, outputData);
       }
 
       internal override BioBaseError SetVisualizationWindow(
@@ -305,10 +152,6 @@ namespace BrivoVik.BioBaseDotNet {
           string deviceId,
           string xml) {
         return VirtualSdkUnsafeMethods.BioB_RenderGraphics(deviceId, xml);
-      }
-
-      internal override BioBaseError Free(IntPtr ptrLPWStr) {
-        return VirtualSdkUnsafeMethods.BioB_Free(ptrLPWStr);
       }
 
       internal override BioBaseError IsDeviceOpened(string deviceId, ref bool open) {
