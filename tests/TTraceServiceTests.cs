@@ -166,25 +166,54 @@ namespace Tests
         private string Get(string path)
         {
             using (var client = new TcpClient("127.0.0.1", _port))
+                return Encoding.UTF8.GetString(Ask(client, path));
+        }
+
+        private static byte[] Ask(TcpClient client, string path)
+        {
+            NetworkStream stream = client.GetStream();
+            byte[] request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.1\r\nHost: localhost\r\n\r\n");
+            stream.Write(request, 0, request.Length);
+            stream.ReadTimeout = 1000;
+            var answer = new MemoryStream();
+            byte[] buffer = new byte[8192];
+            try
             {
-                NetworkStream stream = client.GetStream();
-                byte[] request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.1\r\nHost: localhost\r\n\r\n");
-                stream.Write(request, 0, request.Length);
-                stream.ReadTimeout = 1000;
-                var answer = new MemoryStream();
-                byte[] buffer = new byte[8192];
-                try
-                {
-                    int n;
-                    while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
-                        answer.Write(buffer, 0, n);
-                }
-                catch (IOException)
-                {
-                    // keep-alive: the answer ends when nothing more comes
-                }
-                return Encoding.UTF8.GetString(answer.ToArray());
+                int n;
+                while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
+                    answer.Write(buffer, 0, n);
             }
+            catch (IOException)
+            {
+                // keep-alive: the answer ends when nothing more comes
+            }
+            return answer.ToArray();
+        }
+
+        /// <summary>The body of an answer, read as a client does: by its Content-Length or its chunk sizes in bytes.</summary>
+        private byte[] GetBody(string path)
+        {
+            byte[] answer;
+            using (var client = new TcpClient("127.0.0.1", _port))
+                answer = Ask(client, path);
+            string raw = Encoding.GetEncoding(28591).GetString(answer);
+            int pos = raw.IndexOf("\r\n\r\n") + 4;
+            Match length = Regex.Match(raw, "Content-Length: (\\d+)");
+            if (length.Success)
+            {
+                Assert.Equal(answer.Length - pos, int.Parse(length.Groups[1].Value));
+                return answer.Skip(pos).ToArray();
+            }
+            var body = new MemoryStream();
+            int size;
+            while ((size = Convert.ToInt32(raw.Substring(pos, raw.IndexOf("\r\n", pos) - pos), 16)) > 0)
+            {
+                pos = raw.IndexOf("\r\n", pos) + 2;
+                body.Write(answer, pos, size);
+                Assert.Equal("\r\n", raw.Substring(pos + size, 2));
+                pos += size + 2;
+            }
+            return body.ToArray();
         }
 
         [Fact]
@@ -341,6 +370,37 @@ namespace Tests
             Assert.Equal(new[] { "gamma slow" }, Shown("?stringneg=alpha%7Cbeta"));
             // the last lines only
             Assert.Equal(new[] { "gamma slow", "delta alpha" }, Shown("?tail=2"));
+            // filters together: a line passes each of them
+            Assert.Equal(new[] { "delta alpha" }, Shown("?since=2026-01-02&stringpos=alpha"));
+        }
+
+        [Fact]
+        public void PagesShowLinesAndQueriesAsTextAndCountBytes()
+        {
+            WriteLog("T.log", "2026-01-01 10:00:00.00 [0x0001/0x01] [Info Low] : size <b>2</b> & 3 \u2192 4");
+            WriteLog("\u2192.log", "x");
+            Start();
+
+            string page = Encoding.UTF8.GetString(GetBody("/T.log?stringneg=%22x%3C%22"));
+            Assert.Contains("value=\"&quot;x&lt;&quot;\"", page);
+            Assert.Contains("[Info Low] :</span> size &lt;b&gt;2&lt;/b&gt; &amp; 3 \u2192 4", page);
+            Assert.Contains("&amp; 3 \u2192 4", Encoding.UTF8.GetString(GetBody("/$search?stringpos=%E2%86%92")));
+            Assert.Contains(">\u2192.log</a>", Encoding.UTF8.GetString(GetBody("/")));
+        }
+
+        [Fact]
+        public void EachConnectionIsAnsweredOnItsOwn()
+        {
+            WriteLog("T.log", Line1);
+            Start();
+
+            using (var first = new TcpClient("127.0.0.1", _port))
+            using (var second = new TcpClient("127.0.0.1", _port))
+            {
+                Thread.Sleep(200);
+                Assert.StartsWith("HTTP/1.1 200 OK", Encoding.UTF8.GetString(Ask(first, "/T.log")));
+                Assert.StartsWith("HTTP/1.1 200 OK", Encoding.UTF8.GetString(Ask(second, "/T.log")));
+            }
         }
 
         [Fact]

@@ -66,7 +66,7 @@ namespace TTraceService
         public static extern bool GetMailslotInfo(
             System.Runtime.InteropServices.SafeHandle hMailslot,
             // must be IntPtr.Zero or a pointer to a variable
-            int /* LPDWORD */ lpMaxMessageSize,
+            IntPtr /* LPDWORD */ lpMaxMessageSize,
             // pointer to maximum message size, in bytes
             ref int /* LPDWORD*/ lpNextSize,
             // pointer to size of next message, in bytes

@@ -32,8 +32,6 @@ namespace TTraceService {
         private const string _clr_inl = "#7dce6a"; 
         private const string _clr_wrn = "#ff9444"; 
 
-        private byte[]                     _httpBuffer = new byte[1024];
-        private string                     _receivedHttp = string.Empty;
         private int                        _queuedMessages = 0;
         private bool                       _detectedDoS = false;
         private string                     _ttracefolder = string.Empty;
@@ -101,7 +99,7 @@ namespace TTraceService {
             Icon icon = (Icon)resources.GetObject("$this.Icon");
             MemoryStream memoryStream = new MemoryStream();
             icon.Save(memoryStream);
-            _icondata = memoryStream.GetBuffer();
+            _icondata = memoryStream.ToArray();
             memoryStream.Close();
         }
 
@@ -181,6 +179,8 @@ namespace TTraceService {
 
             // Create the mailslot that limits message size to messageSize, read time-out is infinite
             SafeFileHandle hMailslotRcvHandle = Native.CreateMailslot(MAIL_SLOT_NAME, messageSize, readTimeout, attribPtr);
+            Marshal.FreeCoTaskMem(attribPtr);
+            Marshal.FreeCoTaskMem(sdPtr);
 
             if (!hMailslotRcvHandle.IsInvalid) {
                 WriteToEventLog("Mailslot created",EventLogEntryType.Information);
@@ -218,7 +218,7 @@ namespace TTraceService {
 
                                 Native.GetMailslotInfo(
                                   hMailslotRcvHandle,        // mailslot handle 
-                                  0,                         // no maximum message size  
+                                  IntPtr.Zero,               // no maximum message size  
                                   ref nextSize,              // size of next message 
                                   ref _queuedMessages,       // number of messages 
                                   IntPtr.Zero                // no read time-out 
@@ -381,47 +381,63 @@ namespace TTraceService {
 
         private void acceptHttp(IAsyncResult ar) {
             try {
-                if (_http != null && _http.IsBound) {
-                    WriteToEventLog("socket is already in use, shutting it down...", EventLogEntryType.Information);
-                    _http.Shutdown(SocketShutdown.Both);
-                    _http = null;
+                Socket http;
+                try {
+                    http = _listenerHttp.EndAccept(ar);
+                } finally {
+                    // go on accepting, also when this connection failed
+                    _listenerHttp.BeginAccept(acceptHttp, _listenerHttp);
                 }
-                _http = _listenerHttp.EndAccept(ar);
-                _http.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
-                _http.BeginReceive(_httpBuffer, 0, _httpBuffer.Length, SocketFlags.None, receiveHttp, _http);
-                _listenerHttp.BeginAccept(acceptHttp, _listenerHttp);
+                // each connection is served on its own socket and buffer; Close shuts down the newest
+                _http = http;
+                http.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
+                Tuple<Socket, byte[]> connection = Tuple.Create(http, new byte[1024]);
+                http.BeginReceive(connection.Item2, 0, connection.Item2.Length, SocketFlags.None, receiveHttp, connection);
             } catch (Exception e) {
                 WriteToEventLog(e.Message, EventLogEntryType.Error);
             }
         }
 
         private void receiveHttp(IAsyncResult ar) {
+            Tuple<Socket, byte[]> connection = (Tuple<Socket, byte[]>)ar.AsyncState;
+            Socket receiver = connection.Item1;
             try {
-                Socket receiver = (Socket)ar.AsyncState;
                 int bytesReceived = receiver.EndReceive(ar);
                 if (bytesReceived > 0) {
                     char[] chars = new char[bytesReceived + 1];
                     Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
-                    int charLen = decoder.GetChars(_httpBuffer, 0, bytesReceived, chars, 0);
-                    this._receivedHttp = new System.String(chars, 0, charLen);
-                    WriteToEventLog(string.Format(string.Format("received http request:\r\n{0}", _receivedHttp)), EventLogEntryType.Information);
-                    string requestLine = this._receivedHttp;
-                    this._receivedHttp = this._receivedHttp.ToLower();
-                    if (this._receivedHttp.StartsWith("get /")) {
+                    int charLen = decoder.GetChars(connection.Item2, 0, bytesReceived, chars, 0);
+                    string receivedHttp = new System.String(chars, 0, charLen);
+                    WriteToEventLog(string.Format(string.Format("received http request:\r\n{0}", receivedHttp)), EventLogEntryType.Information);
+                    string requestLine = receivedHttp;
+                    receivedHttp = receivedHttp.ToLower();
+                    if (receivedHttp.StartsWith("get /")) {
                         // the file name keeps its case: file names are case-sensitive here
                         string received = requestLine.Substring(5, requestLine.IndexOf(' ', 5) - 5);
-                        processHttp(received);
+                        processHttp(receiver, received);
                     }
-                    _http.BeginReceive(_httpBuffer, 0, _httpBuffer.Length, SocketFlags.None, receiveHttp, _http);
+                    receiver.BeginReceive(connection.Item2, 0, connection.Item2.Length, SocketFlags.None, receiveHttp, connection);
                 } else {
                     WriteToEventLog("received empty http request", EventLogEntryType.Information);
+                    CloseHttp(receiver);
                 }
             } catch (Exception e) {
                 WriteToEventLog(e.Message, EventLogEntryType.Error);
+                CloseHttp(receiver);
             }
         }
 
-        private void processHttp(string request) {
+        /// <summary>
+        /// Closes a connection that has ended; Close then no longer shuts it down.
+        /// </summary>
+        private void CloseHttp(Socket http) {
+            if (_http == http) {
+                _http = null;
+            }
+            http.Close();
+        }
+
+        private void processHttp(Socket http, string request) {
             string   param = string.Empty;
             string   query = string.Empty;
             string[] request_parts;
@@ -442,12 +458,12 @@ namespace TTraceService {
             }
 
             if (param == string.Empty) {
-                SendFileListing();
+                SendFileListing(http);
                 return;
             }
 
             if (param == "favicon.ico") {
-                SendIcon();
+                SendIcon(http);
                 return;
             }
 
@@ -502,14 +518,14 @@ namespace TTraceService {
             if (param == "$search") {
                 string page_content = string.Empty;
 
-                _http.Send(Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\n"));
-                _http.Send(Encoding.UTF8.GetBytes("Date: " + System.DateTime.Now.ToString("r") + "\r\n"));
-                _http.Send(Encoding.UTF8.GetBytes("Server: TTrace Service\r\n"));
-                _http.Send(Encoding.UTF8.GetBytes("Keep-Alive: timeout=15, max=100\r\n"));
-                _http.Send(Encoding.UTF8.GetBytes("Connection: Keep-Alive\r\n"));
-                _http.Send(Encoding.UTF8.GetBytes("Content-Type: text/html; charset=ISO-8859-1\r\n"));
-                _http.Send(Encoding.UTF8.GetBytes("Cache-Response-Directive: no-store\r\n"));
-                _http.Send(Encoding.UTF8.GetBytes("Transfer-Encoding: chunked\r\n\r\n"));
+                http.Send(Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\n"));
+                http.Send(Encoding.UTF8.GetBytes("Date: " + System.DateTime.Now.ToString("r") + "\r\n"));
+                http.Send(Encoding.UTF8.GetBytes("Server: TTrace Service\r\n"));
+                http.Send(Encoding.UTF8.GetBytes("Keep-Alive: timeout=15, max=100\r\n"));
+                http.Send(Encoding.UTF8.GetBytes("Connection: Keep-Alive\r\n"));
+                http.Send(Encoding.UTF8.GetBytes("Content-Type: text/html; charset=ISO-8859-1\r\n"));
+                http.Send(Encoding.UTF8.GetBytes("Cache-Response-Directive: no-store\r\n"));
+                http.Send(Encoding.UTF8.GetBytes("Transfer-Encoding: chunked\r\n\r\n"));
 
                 // build header for html page
                 page_content  = "<html><body><a name=\"top\"/>\r\n<h1>TTraceService v" + _version + "</h1>\r\n";
@@ -524,10 +540,10 @@ namespace TTraceService {
                 page_content += "<hr>\r\n<form action=\"$search\">";
                 page_content += "<h3>Search Query</h3>\r\n";
                 page_content += "<table><tr><td>searchstring</td><td>excludestring</td><td>since</td><td>until</td><td>max. lines</td><td></td></tr>\r\n<tr>\r\n";
-                page_content += string.Format("<td><input name=\"stringpos\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", fltStrPos);
-                page_content += string.Format("<td><input name=\"stringneg\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", fltStrNeg);
-                page_content += string.Format("<td><input name=\"since\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", fltDateTimeSince);
-                page_content += string.Format("<td><input name=\"until\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", fltDateTimeUntil);
+                page_content += string.Format("<td><input name=\"stringpos\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", HttpUtility.HtmlEncode(fltStrPos));
+                page_content += string.Format("<td><input name=\"stringneg\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", HttpUtility.HtmlEncode(fltStrNeg));
+                page_content += string.Format("<td><input name=\"since\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", HttpUtility.HtmlEncode(fltDateTimeSince));
+                page_content += string.Format("<td><input name=\"until\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", HttpUtility.HtmlEncode(fltDateTimeUntil));
                 page_content += string.Format("<td><input name=\"tail\" type=\"text\" size=\"5\" value=\"{0}\"></td>\r\n", fltMaxLines);
                 page_content += string.Format("<td><input type=\"submit\" value=\"Refresh\"></td>\r\n</tr></table>\r\n");
                 page_content += "</form><hr>\r\n";
@@ -535,7 +551,7 @@ namespace TTraceService {
                 page_content += "<a href=\"/\">[back]</a>&nbsp&nbsp";
                 page_content += string.Format(" <a href=\"#bottom\">[bottom]</a>\r\n");
                 page_content += string.Format("<h3 style='color:#c00'>searching, this may take a while...</h3>\r\n");
-                _http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", page_content.Length, page_content)));
+                http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", Encoding.UTF8.GetByteCount(page_content), page_content)));
 
                 DirectoryInfo info = new DirectoryInfo(_ttracefolder);
                 if (info.Exists) {
@@ -550,17 +566,17 @@ namespace TTraceService {
                                                    fltInclude, fltExclude, fltStrPos, fltStrNeg);
 
                         if (results.Count > 0) {
-                            page_content = string.Format("<h3>{0}</h3>\r\n<pre>\r\n", file.FullName);
-                            _http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", page_content.Length, page_content)));
+                            page_content = string.Format("<h3>{0}</h3>\r\n<pre>\r\n", HttpUtility.HtmlEncode(file.FullName));
+                            http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", Encoding.UTF8.GetByteCount(page_content), page_content)));
 
                             foreach (string content in results) {
                                 page_content = content;
-                                _http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n\r\n", page_content.Length + 2, page_content)));
+                                http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n\r\n", Encoding.UTF8.GetByteCount(page_content) + 2, page_content)));
                                 len += page_content.Length;
                             }
 
                             page_content = "\r\n</pre>\r\n";
-                            _http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", page_content.Length, page_content)));
+                            http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", Encoding.UTF8.GetByteCount(page_content), page_content)));
                         }
                     }
 
@@ -573,23 +589,23 @@ namespace TTraceService {
                                     fltInclude, fltExclude, fltStrPos, fltStrNeg);
 
                             if (results.Count > 0) {
-                                page_content = string.Format("<h3>{0}</h3>\r\n<pre>\r\n", file.FullName);
-                                _http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", page_content.Length, page_content)));
+                                page_content = string.Format("<h3>{0}</h3>\r\n<pre>\r\n", HttpUtility.HtmlEncode(file.FullName));
+                                http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", Encoding.UTF8.GetByteCount(page_content), page_content)));
 
                                 foreach (string content in results) {
                                     page_content = content;
-                                    _http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n\r\n", page_content.Length + 2, page_content)));
+                                    http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n\r\n", Encoding.UTF8.GetByteCount(page_content) + 2, page_content)));
                                     len += page_content.Length;
                                 }
 
                                 page_content = "</pre>\r\n";
-                                _http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", page_content.Length, page_content)));
+                                http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", Encoding.UTF8.GetByteCount(page_content), page_content)));
                             }
 
                             // if there is too much data, abort search
                             if (len>10000000) {
                                 page_content = "<h3 style='color:#c00'>searching aborted because there is too much data, please refine search criteria!</h3>\r\n";
-                                _http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", page_content.Length, page_content)));
+                                http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", Encoding.UTF8.GetByteCount(page_content), page_content)));
                                 break;
                             }
                         }
@@ -601,29 +617,29 @@ namespace TTraceService {
                 page_content += string.Format("<a href=\"/\">[back]</a>&nbsp&nbsp", param);
                 page_content += string.Format(" <a href=\"#top\">[top]</a>");
                 page_content += "<a name=\"bottom\"></a>\r\n</body></html>\r\n";
-                _http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", page_content.Length, page_content)));
-                _http.Send(Encoding.UTF8.GetBytes("0\r\n\r\n"));
+                http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", Encoding.UTF8.GetByteCount(page_content), page_content)));
+                http.Send(Encoding.UTF8.GetBytes("0\r\n\r\n"));
                 return;
             }
 
             // request a file
             if (IsInsideLogFolder(param) && File.Exists(Path.Combine(_ttracefolder, param))) {
-                SendFile(param, fltMaxLines, fltDateTimeSince, fltDateTimeUntil,
+                SendFile(http, param, fltMaxLines, fltDateTimeSince, fltDateTimeUntil,
                               fltInclude, fltExclude, fltStrPos, fltStrNeg);
                 return;
             }
 
             // file not found
-            _http.Send(Encoding.UTF8.GetBytes("HTTP/1.1 404 Not Found\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Date: " + System.DateTime.Now.ToString("r") + "\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Server: TTrace Service\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Keep-Alive: timeout=15, max=100\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Connection: Keep-Alive\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Content-Type: text/plain\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Content-Length: 0\r\n\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("HTTP/1.1 404 Not Found\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Date: " + System.DateTime.Now.ToString("r") + "\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Server: TTrace Service\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Keep-Alive: timeout=15, max=100\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Connection: Keep-Alive\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Content-Type: text/plain\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Content-Length: 0\r\n\r\n"));
         }
 
-        private void SendFileListing() {
+        private void SendFileListing(Socket http) {
             string page_content = string.Empty;
 
             page_content  = "<html><body>\r\n<h1>TTraceService v" + _version + "</h1>\r\n";
@@ -652,14 +668,14 @@ namespace TTraceService {
             if (info.Exists) {
                 files = info.GetFiles("Summary*.log");
                 foreach (FileInfo file in files) {
-                    page_content += "<a href=\"" + HttpUtility.UrlEncode(file.Name) + "?tail=" + _filterMaxLines + "\">" + file.Name + "</a><br>\r\n";
+                    page_content += "<a href=\"" + HttpUtility.UrlEncode(file.Name) + "?tail=" + _filterMaxLines + "\">" + HttpUtility.HtmlEncode(file.Name) + "</a><br>\r\n";
                 }
 
                 page_content += "<br>";
                 files = info.GetFiles();
                 foreach (FileInfo file in files) {
                     if (!file.Name.ToLower().StartsWith("summary")) {
-                        page_content += "<a href=\"" + HttpUtility.UrlEncode(file.Name) + "?tail=" + _filterMaxLines + "\">" + file.Name + "</a><br>\r\n";
+                        page_content += "<a href=\"" + HttpUtility.UrlEncode(file.Name) + "?tail=" + _filterMaxLines + "\">" + HttpUtility.HtmlEncode(file.Name) + "</a><br>\r\n";
                     }
                 }
             } else {
@@ -667,29 +683,29 @@ namespace TTraceService {
             }
 
             page_content += "</body></html>\r\n";
-            _http.Send(Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Date: " + System.DateTime.Now.ToString("r") + "\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Server: TTrace Service\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes(string.Format("Content-Length: {0}\r\n",page_content.Length)));
-            _http.Send(Encoding.UTF8.GetBytes("Keep-Alive: timeout=15, max=100\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Connection: Keep-Alive\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Cache-Response-Directive: no-store\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Content-Type: text/html; charset=ISO-8859-1\r\n\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes(page_content));
+            http.Send(Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Date: " + System.DateTime.Now.ToString("r") + "\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Server: TTrace Service\r\n"));
+            http.Send(Encoding.UTF8.GetBytes(string.Format("Content-Length: {0}\r\n",Encoding.UTF8.GetByteCount(page_content))));
+            http.Send(Encoding.UTF8.GetBytes("Keep-Alive: timeout=15, max=100\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Connection: Keep-Alive\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Cache-Response-Directive: no-store\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Content-Type: text/html; charset=ISO-8859-1\r\n\r\n"));
+            http.Send(Encoding.UTF8.GetBytes(page_content));
         }
 
-        private void SendIcon() {
-            _http.Send(Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Date: " + System.DateTime.Now.ToString("r") + "\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Server: TTrace Service\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes(string.Format("Content-Length: {0}\r\n",_icondata.Length)));
-            _http.Send(Encoding.UTF8.GetBytes("Keep-Alive: timeout=15, max=100\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Connection: Keep-Alive\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Content-Type: image/ico\r\n\r\n"));
-            _http.Send(_icondata);
+        private void SendIcon(Socket http) {
+            http.Send(Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Date: " + System.DateTime.Now.ToString("r") + "\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Server: TTrace Service\r\n"));
+            http.Send(Encoding.UTF8.GetBytes(string.Format("Content-Length: {0}\r\n",_icondata.Length)));
+            http.Send(Encoding.UTF8.GetBytes("Keep-Alive: timeout=15, max=100\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Connection: Keep-Alive\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Content-Type: image/ico\r\n\r\n"));
+            http.Send(_icondata);
         }
 
-        private void SendFile(string filename,
+        private void SendFile(Socket http, string filename,
                               int fltMaxLines, string fltDateTimeSince, string fltDateTimeUntil,
                               Regex fltInclude, Regex fltExclude, string fltStrPos, string fltStrNeg) {
             DateTime dtNow = DateTime.Now;
@@ -697,14 +713,14 @@ namespace TTraceService {
             string page_content = string.Empty;
             List<String> results;
 
-            _http.Send(Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Date: " + System.DateTime.Now.ToString("r") + "\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Server: TTrace Service\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Keep-Alive: timeout=15, max=100\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Connection: Keep-Alive\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Content-Type: text/html; charset=ISO-8859-1\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Cache-Response-Directive: no-store\r\n"));
-            _http.Send(Encoding.UTF8.GetBytes("Transfer-Encoding: chunked\r\n\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Date: " + System.DateTime.Now.ToString("r") + "\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Server: TTrace Service\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Keep-Alive: timeout=15, max=100\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Connection: Keep-Alive\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Content-Type: text/html; charset=ISO-8859-1\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Cache-Response-Directive: no-store\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("Transfer-Encoding: chunked\r\n\r\n"));
 
             // header for html page
             page_content = "<html><body><a name=\"top\"/>\r\n<h1>TTraceService v" + _version + "</h1>\r\n";
@@ -719,10 +735,10 @@ namespace TTraceService {
             page_content += string.Format("<hr>\r\n<form action=\"{0}\">", HttpUtility.UrlEncode(filename));
             page_content += "<h3>Search Query</h3>\r\n";
             page_content += "<table><tr><td>searchstring</td><td>excludestring</td><td>since</td><td>until</td><td>max. lines</td><td></td></tr>\r\n<tr>\r\n";
-            page_content += string.Format("<td><input name=\"stringpos\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", fltStrPos);
-            page_content += string.Format("<td><input name=\"stringneg\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", fltStrNeg);
-            page_content += string.Format("<td><input name=\"since\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", fltDateTimeSince);
-            page_content += string.Format("<td><input name=\"until\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", fltDateTimeUntil);
+            page_content += string.Format("<td><input name=\"stringpos\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", HttpUtility.HtmlEncode(fltStrPos));
+            page_content += string.Format("<td><input name=\"stringneg\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", HttpUtility.HtmlEncode(fltStrNeg));
+            page_content += string.Format("<td><input name=\"since\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", HttpUtility.HtmlEncode(fltDateTimeSince));
+            page_content += string.Format("<td><input name=\"until\" type=\"text\" size=\"20\" value=\"{0}\"></td>\r\n", HttpUtility.HtmlEncode(fltDateTimeUntil));
             page_content += string.Format("<td><input name=\"tail\" type=\"text\" size=\"5\" value=\"{0}\"></td>\r\n", fltMaxLines);
             page_content += string.Format("<td><input type=\"submit\" value=\"Refresh\"></td>\r\n</tr></table>\r\n");
             page_content += "</form><hr>\r\n";
@@ -731,43 +747,42 @@ namespace TTraceService {
             page_content += string.Format("<a href=\"/{0}?since={1}\">[hide old entries]</a>&nbsp&nbsp", HttpUtility.UrlEncode(filename), dtSignature);
             page_content += string.Format("<a href=\"/{0}\">[show all entries]</a>&nbsp;&nbsp;", HttpUtility.UrlEncode(filename));
             page_content += string.Format(" <a href=\"#bottom\">[bottom]</a>\r\n");
-            _http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", page_content.Length, page_content)));
+            http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", Encoding.UTF8.GetByteCount(page_content), page_content)));
 
             // header for content
-            page_content = string.Format("<h3>{0}</h3>\r\n<pre>\r\n", filename);
-            _http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", page_content.Length, page_content)));
+            page_content = string.Format("<h3>{0}</h3>\r\n<pre>\r\n", HttpUtility.HtmlEncode(filename));
+            http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", Encoding.UTF8.GetByteCount(page_content), page_content)));
 
             results = CreateFileContent(filename, fltMaxLines, fltDateTimeSince, fltDateTimeUntil,
                                 fltInclude, fltExclude, fltStrPos, fltStrNeg);
             if (results.Count > 0) {
                 foreach (string content in results) {
                     page_content = content;
-                    _http.Send(Encoding.UTF8.GetBytes(
-                        string.Format("{0:x}\r\n{1}\r\n\r\n", page_content.Length + 2, page_content)));
+                    http.Send(Encoding.UTF8.GetBytes(
+                        string.Format("{0:x}\r\n{1}\r\n\r\n", Encoding.UTF8.GetByteCount(page_content) + 2, page_content)));
                 }
             }
 
             // footer for content
-            page_content = string.Format("</pre>\r\n<h3>end of {0}</h3>\r\n", filename);
+            page_content = string.Format("</pre>\r\n<h3>end of {0}</h3>\r\n", HttpUtility.HtmlEncode(filename));
             page_content += string.Format("<a href=\"/\">[back]</a>&nbsp&nbsp");
             page_content += string.Format("<a href=\"/{0}?since={1}\">[hide old entries]</a>&nbsp&nbsp", HttpUtility.UrlEncode(filename), dtSignature);
             page_content += string.Format("<a href=\"/{0}\">[show all entries]</a>&nbsp;&nbsp;", HttpUtility.UrlEncode(filename));
             page_content += string.Format(" <a href=\"#top\">[top]</a>");            
             page_content += "<a name=\"bottom\"></a>\r\n</body></html>\r\n";
 
-            _http.Send(Encoding.UTF8.GetBytes(
-                string.Format("{0:x}\r\n{1}\r\n", page_content.Length, page_content)));
+            http.Send(Encoding.UTF8.GetBytes(
+                string.Format("{0:x}\r\n{1}\r\n", Encoding.UTF8.GetByteCount(page_content), page_content)));
 
             // this is the end of the message
-            _http.Send(Encoding.UTF8.GetBytes("0\r\n\r\n"));
+            http.Send(Encoding.UTF8.GetBytes("0\r\n\r\n"));
         }
 
         private List<String> CreateFileContent(string filename,
                                                int fltMaxLines, string fltDateTimeSince, string fltDateTimeUntil,
                                                Regex fltInclude, Regex fltExclude, string fltStrPos, string fltStrNeg) {
             List<String> lines = new List<String>();
-            FileStream fs = new FileStream(Path.Combine(_ttracefolder, filename), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            if (null!=fs) {
+            using (FileStream fs = new FileStream(Path.Combine(_ttracefolder, filename), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
                 StreamReader sr = new StreamReader(fs);
                 if (null!=sr) {
                     string line=string.Empty;
@@ -780,9 +795,10 @@ namespace TTraceService {
                             fltStrPos != string.Empty ||
                             fltStrNeg != string.Empty) {
 
-                            bool filterDT = false;
-                            bool filterSearch = false;
-                            bool filterStr = false;
+                            // a line must pass every filter that is given
+                            bool filterDT = fltDateTimeSince.Length == 0 && fltDateTimeUntil.Length == 0;
+                            bool filterSearch = fltInclude == null && fltExclude == null;
+                            bool filterStr = fltStrPos == string.Empty && fltStrNeg == string.Empty;
                             string[] handleAlternate;
 
                             if (fltDateTimeSince.Length>0 &&
@@ -837,7 +853,7 @@ namespace TTraceService {
                                 }
                             }
 
-                            if (filterDT || filterSearch || filterStr) {
+                            if (filterDT && filterSearch && filterStr) {
                                 filter = true;
                             }
                         } else {
@@ -849,6 +865,7 @@ namespace TTraceService {
                                 lines.RemoveAt(0);
                             }
 
+                            line = HttpUtility.HtmlEncode(line);
                             line = ColorizeLine(line, "[Error]", _clr_err);
                             line = ColorizeLine(line, "[Warning]", _clr_wrn);
                             line = ColorizeLine(line, "[Info]", _clr_inh);
