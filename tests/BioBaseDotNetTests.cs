@@ -134,6 +134,9 @@ namespace Tests
             Assert.Equal("TRUE", properties.PropertyDictionary["AUTOCAPTURE_ON"].Value);
             Assert.Equal("700", properties.PropertyDictionary["IMAGE_RESOLUTION"].Value);
             Assert.False(properties.PropertyDictionary["IMAGE_RESOLUTION"].ReadOnly);
+            // a comment among them is no property
+            Load(properties, "<BioBase><DeviceProperties><!-- sent by the device --><IMAGE_RESOLUTION>800</IMAGE_RESOLUTION></DeviceProperties></BioBase>");
+            Assert.Equal("800", properties.PropertyDictionary["IMAGE_RESOLUTION"].Value);
 
             Load(properties, "<DeviceProperties><Property Name=\"AUTOCAPTURE_ON\" Value=\"FALSE\" ReadOnly=\"true\"/></DeviceProperties>");
             // a modified writable property that the device now defines read-only is replaced

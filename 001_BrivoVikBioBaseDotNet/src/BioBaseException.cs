@@ -77,7 +77,10 @@ namespace BrivoVik.BioBaseDotNet
 		/// </summary> 
 		/// <param name="info">The SerializationInfo that holds the serialized object data about the exception being thrown.</param>
 		/// <param name="context">The StreamingContext that contains contextual information about the source or destination.</param>
-		protected BioBaseException( SerializationInfo info, StreamingContext context ) : base( info, context ) {}
+		protected BioBaseException( SerializationInfo info, StreamingContext context ) : base( info, context )
+        {
+            m_BioBaseError = (BioBaseError)info.GetValue("BioBaseError", typeof(BioBaseError));
+        }
 
 		/// <summary>
 		/// Sets the <see cref="SerializationInfo"/> with information about the exception. 
@@ -87,10 +90,10 @@ namespace BrivoVik.BioBaseDotNet
 		[SecurityPermission(SecurityAction.Demand, SerializationFormatter=true)]
 		public override void GetObjectData( SerializationInfo info, StreamingContext context ) 
         {
-			// The base call writes the message, inner exception and stack trace. Any new field
-			// must be added both here and in the deserialization constructor, in matching form, to
-			// survive crossing an application domain.
+			// The base call writes the message, inner exception and stack trace; the error code
+			// is added here and read back by the deserialization constructor.
 			base.GetObjectData(info, context);
+			info.AddValue("BioBaseError", m_BioBaseError);
 		}
 	}
 }

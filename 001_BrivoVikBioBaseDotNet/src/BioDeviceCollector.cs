@@ -157,9 +157,13 @@ namespace BrivoVik.BioBaseDotNet
         /// <param name="context"></param>
         private void DeviceCountEvent(Int32 count, IntPtr context)
         {
+            // The SDK calls this on its own thread, so the devices are changed under their lock.
             if (count == 0)
             {
-                m_BioDevices.Clear();
+                lock (m_BioDevices)
+                {
+                    m_BioDevices.Clear();
+                }
             }
 
             if (DeviceCountChanged != null)
@@ -346,9 +350,12 @@ namespace BrivoVik.BioBaseDotNet
 
                 // The key is read again from the built device, because its DeviceId may differ
                 // from the node text checked earlier.
-                if (bioDevice != null && !m_BioDevices.ContainsKey(bioDevice.DeviceId))
+                lock (m_BioDevices)
                 {
-                    m_BioDevices.Add(bioDevice.DeviceId, bioDevice);
+                    if (bioDevice != null && !m_BioDevices.ContainsKey(bioDevice.DeviceId))
+                    {
+                        m_BioDevices.Add(bioDevice.DeviceId, bioDevice);
+                    }
                 }
             }
         }
@@ -361,13 +368,16 @@ namespace BrivoVik.BioBaseDotNet
             // Does nothing when no category is set or the DLL was missing.
             if (m_SdkWrapper == null) return;
 
-            foreach (BioDevice device in m_BioDevices.Values)
+            lock (m_BioDevices)
             {
-                device.Close();
+                foreach (BioDevice device in m_BioDevices.Values)
+                {
+                    device.Close();
+                }
+                // The collection is cleared before the SDK is closed, so it ends up empty even if the
+                // SDK close then throws.
+                m_BioDevices.Clear();
             }
-            // The collection is cleared before the SDK is closed, so it ends up empty even if the
-            // SDK close then throws.
-            m_BioDevices.Clear();
             m_SdkWrapper.CheckResult(m_SdkWrapper.Close());
         }
 

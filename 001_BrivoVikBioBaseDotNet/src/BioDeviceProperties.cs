@@ -87,10 +87,12 @@ namespace BrivoVik.BioBaseDotNet {
                   //    </FIELD_NAME>
                   XmlNode parentNode = propertyNodeList[0];
 
-                  // Every child node counts as a property, keyed by its element name. A comment or
-                  // whitespace node has null Attributes, so reading ReadOnly from it throws
-                  // NullReferenceException.
+                  // Every child element counts as a property, keyed by its element name. Comments,
+                  // text and other nodes among them are skipped.
                   foreach( XmlNode propertyNode in parentNode.ChildNodes ) {
+                      if (propertyNode.NodeType != XmlNodeType.Element) {
+                          continue;
+                      }
                       XmlAttribute readOnlyAttrib	= propertyNode.Attributes["ReadOnly"];
                       bool         readOnly		= (readOnlyAttrib != null) ? bool.Parse(readOnlyAttrib.Value) : false;
                       string       name			= propertyNode.Name;

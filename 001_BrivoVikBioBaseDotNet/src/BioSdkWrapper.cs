@@ -174,16 +174,15 @@ namespace BrivoVik.BioBaseDotNet {
 
       internal static void WriteLogEvent(string message, System.Diagnostics.EventLogEntryType entryType) {
         try {
-          EventLog eventLog = new EventLog("BrivoVik Technologies");
-          eventLog.Source = "BioBase.NET";
+          using (EventLog eventLog = new EventLog("BrivoVik Technologies")) {
+            eventLog.Source = "BioBase.NET";
 
-          // Entries are written only if the log already exists, so this method never creates the
-          // log.
-          if (System.Diagnostics.EventLog.Exists("BrivoVik Technologies")) {
-            eventLog.WriteEntry(message, entryType);
+            // Entries are written only if the log already exists, so this method never creates the
+            // log.
+            if (System.Diagnostics.EventLog.Exists("BrivoVik Technologies")) {
+              eventLog.WriteEntry(message, entryType);
+            }
           }
-          eventLog.Close();
-          eventLog.Dispose();
         } catch (SystemException)
         {
         }
