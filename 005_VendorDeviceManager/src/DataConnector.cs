@@ -58,9 +58,9 @@ namespace VendorDeviceManager
 
 		protected override void OnReceiveRequest(SocketConnectorState state)
 		{
-			// Each request is given to the handlers together with this connector, so a handler can
-			// reply to the right channel.
-			DataConnnectorReceivedArgs args = new DataConnnectorReceivedArgs(this, state.Buffer);
+			// Each request, as received so far, is given to the handlers together with this
+			// connector, so a handler can reply to the right channel.
+			DataConnnectorReceivedArgs args = new DataConnnectorReceivedArgs(this, state.ReceivedToBytes());
 			_received(this, args);
 			
 			byte[] response = args.GetResponse();

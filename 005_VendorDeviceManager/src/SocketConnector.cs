@@ -67,18 +67,21 @@ namespace VendorDeviceManager
 
                 if (_states != null)
                 {
-                    foreach (SocketConnectorState state in _states)
+                    lock (_states)
                     {
-                        try
+                        foreach (SocketConnectorState state in _states)
                         {
-                            if (state.Connected)
+                            try
                             {
-                                _tt.TraceInfoHigh("Connector '{0}' closes connection to '{1}'", this, state.Handler.RemoteEndPoint.ToString());
+                                if (state.Connected)
+                                {
+                                    _tt.TraceInfoHigh("Connector '{0}' closes connection to '{1}'", this, state.Handler.RemoteEndPoint.ToString());
+                                }
                             }
-                        }
-                        catch (ObjectDisposedException) { }
+                            catch (ObjectDisposedException) { }
 
-                        state.Dispose();
+                            state.Dispose();
+                        }
                     }
                 }
 
@@ -99,33 +102,36 @@ namespace VendorDeviceManager
             bool sent = false;
             byte[] msg = Encoding.UTF8.GetBytes(toSend);
 
-            if (_states.Count == 0)
+            lock (_states)
             {
-                _tt.TraceError("Found no socket connection for sending.");
-            }
-            else for (int i = _states.Count - 1; i >= 0; i--)
+                if (_states.Count == 0)
                 {
-                    try
-                    {
-                        LazySndTracing("Connector '{0}' is sending ('{1}' >>> '{2}')", this.ToString(), _states[i].Handler.LocalEndPoint.ToString(), RemoteOf(_states[i]));
-                        _states[i].Handler.Send(msg, SocketFlags.None);
-                        sent = true;
-                    }
-                    catch (SocketException ex)
-                    {
-                        _tt.TraceError("Connector {0} throws a socket exception on sending('{1}' >>> '{2}'), {3}", this.ToString(), _states[i].Handler.LocalEndPoint.ToString(), RemoteOf(_states[i]), ex.Message);
-
-                        // Something went wrong, so the client connection is probably not there any more. So remove it from our list.
-                        _tt.TraceInfoHigh("Connector '{0}' removes closed connection from '{1}'", this, RemoteOf(_states[i]));
-                        _states[i].Dispose();
-                        _states.RemoveAt(i);
-                    }
-                    catch (ObjectDisposedException)
-                    {
-                        // ensure any cached traces are trace
-                        LazyTracingTraceSummary();
-                    }
+                    _tt.TraceError("Found no socket connection for sending.");
                 }
+                else for (int i = _states.Count - 1; i >= 0; i--)
+                    {
+                        try
+                        {
+                            LazySndTracing("Connector '{0}' is sending ('{1}' >>> '{2}')", this.ToString(), _states[i].Handler.LocalEndPoint.ToString(), RemoteOf(_states[i]));
+                            _states[i].Handler.Send(msg, SocketFlags.None);
+                            sent = true;
+                        }
+                        catch (SocketException ex)
+                        {
+                            _tt.TraceError("Connector {0} throws a socket exception on sending('{1}' >>> '{2}'), {3}", this.ToString(), _states[i].Handler.LocalEndPoint.ToString(), RemoteOf(_states[i]), ex.Message);
+
+                            // Something went wrong, so the client connection is probably not there any more. So remove it from our list.
+                            _tt.TraceInfoHigh("Connector '{0}' removes closed connection from '{1}'", this, RemoteOf(_states[i]));
+                            _states[i].Dispose();
+                            _states.RemoveAt(i);
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                            // ensure any cached traces are trace
+                            LazyTracingTraceSummary();
+                        }
+                    }
+            }
             return sent;
         }
 
@@ -166,23 +172,33 @@ namespace VendorDeviceManager
         {
             _tt.TraceInfo("Probe url: {0}", uri.ToString());
 
-            IPHostEntry hostEntry = Dns.GetHostEntry(uri.Host);
-            if (hostEntry.AddressList != null)
+            // A host name that cannot be resolved has no address list, so the caller can go on to
+            // its next host.
+            IPHostEntry hostEntry = null;
+            try
+            {
+                hostEntry = Dns.GetHostEntry(uri.Host);
+            }
+            catch (SocketException) { }
+            if (hostEntry != null && hostEntry.AddressList != null)
             {
 
                 foreach (IPAddress address in hostEntry.AddressList)
                 {
+                    SocketConnectorState state = new SocketConnectorState();
                     try
                     {
                         Port = uri.Port;
                         IPEndPoint endpoint = new IPEndPoint(address, uri.Port);
                         _tt.TraceInfo("Probe end point: {0}", endpoint.ToString());
 
-                        SocketConnectorState state = new SocketConnectorState();
                         state.Handler = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                         state.Handler.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
                         state.Handler.Connect(endpoint);
-                        _states.Add(state);
+                        lock (_states)
+                        {
+                            _states.Add(state);
+                        }
                         _tt.TraceInfoHigh("Connector '{0}' establishes connection to '{1}'", this, state.Handler.RemoteEndPoint.ToString());
                         state.Handler.BeginReceive(state.Buffer, 0, state.Buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveRequest), state);
                         break;
@@ -190,6 +206,7 @@ namespace VendorDeviceManager
 				    catch (SocketException)
 				    {
 					    _tt.TraceError("Connector throws a socket exception on connect('{0}')", uri.ToString());
+					    state.Dispose();
 					    continue;
 				    }
 			    }
@@ -205,7 +222,10 @@ namespace VendorDeviceManager
                 Socket listener = (Socket)ar.AsyncState;
                 state.Handler = listener.EndAccept(ar);
                 state.Handler.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
-                _states.Add(state);
+                lock (_states)
+                {
+                    _states.Add(state);
+                }
                 LazyTracingTraceSummary();
                 _tt.TraceInfoHigh("Connector '{0}' accepts connection from '{1}'", this, state.Handler.RemoteEndPoint.ToString());
                 state.Handler.BeginReceive(state.Buffer, 0, state.Buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveRequest), state);
@@ -234,18 +254,33 @@ namespace VendorDeviceManager
 
                     state.Handler.BeginReceive(state.Buffer, 0, state.Buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveRequest), state);
                 }
+                else
+                {
+                    // the remote side closed the connection
+                    RemoveState(state);
+                }
             }
             catch (SocketException ex)
             {
                 LazyTracingTraceSummary();
                 _tt.TraceError("Connector {0} throws a socket exception on receiving('me' <<< '{1}'), {2}", this.ToString(), RemoteOf(state), ex.Message);
                 _tt.TraceUnhandledException(ex);
+                RemoveState(state);
             }
             catch (ObjectDisposedException)
             {
                 // ensure any cached traces are trace
                 LazyTracingTraceSummary();
             }
+        }
+
+        private void RemoveState(SocketConnectorState state)
+        {
+            lock (_states)
+            {
+                _states.Remove(state);
+            }
+            state.Dispose();
         }
 
         /// <summary>

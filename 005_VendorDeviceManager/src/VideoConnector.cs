@@ -56,7 +56,7 @@ namespace VendorDeviceManager
 		protected override void OnReceiveRequest(SocketConnectorState state)
 		{
 			// Uses the same request, response and Handled rules as DataConnector.
-			DataConnnectorReceivedArgs args = new DataConnnectorReceivedArgs(this, state.Buffer);
+			DataConnnectorReceivedArgs args = new DataConnnectorReceivedArgs(this, state.ReceivedToBytes());
 			_received(this, args);
 			
 			byte[] response = args.GetResponse();
