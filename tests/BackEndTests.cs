@@ -65,13 +65,13 @@ namespace Tests
         }
 
         /// <summary>Starts the back end and waits for its device's Arrival.</summary>
-        private string Start(string kind, string singleFinger = "STANDARD", int heartBeat = 30)
+        private string Start(string kind, string singleFinger = "STANDARD", int heartBeat = 30, string dmIpAddress = "")
         {
             bool iris = kind == "iscan";
             Environment.SetEnvironmentVariable("BIOB_MODEL", iris ? "I Scan 2" : "L SCAN GUARDIAN");
             Environment.SetEnvironmentVariable("BIOB_MODALITY", iris ? "Iris" : "FingerHand");
             _dm = new DeviceManager(_dmPort, heartBeat);
-            _domain = new ConfiguredDomain("DmLowerPort", _dmPort.ToString(), "DmUpperPort", _dmPort.ToString(), "DmIpAddress", "",
+            _domain = new ConfiguredDomain("DmLowerPort", _dmPort.ToString(), "DmUpperPort", _dmPort.ToString(), "DmIpAddress", dmIpAddress,
                 "BasePort", _base.ToString(), "SingleFinger", singleFinger);
             string host = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BioBImplHost.exe");
             new Thread(() => { try { _domain.Execute(host, kind); } catch (Exception) { } }) { IsBackground = true }.Start();
@@ -89,7 +89,8 @@ namespace Tests
         [Fact]
         public void ConnectsPingsAndRestartsWhenTheManagerIsLost()
         {
-            Start("lscan", heartBeat: 1);
+            // a configured host that does not resolve is passed over for this machine
+            Start("lscan", heartBeat: 1, dmIpAddress: "nohost.invalid");
             Assert.Contains("<Connect apiVersion=\"1.0\"><VDM vdmName=\"BioBImplHost,", _dm.WaitFor("<Connect"));
             Assert.NotNull(_dm.WaitFor("<Ping", 4000));
             Assert.NotNull(_dm.WaitFor("<Ping", 4000));
@@ -224,6 +225,8 @@ namespace Tests
             Asn1ResponseMessage none = _dm.FetchFrame();
             Assert.Equal(Asn1ErrorCode.Failed, none.ResError.ErrCode);
             Assert.Empty(none.ResData.GetSample());
+            // a request that arrives in two parts is answered once it is whole
+            Assert.Equal("in parts", RequestInParts(_base + 10, Asn1RequestCode.GetFrame).ResId);
 
             Command(() => _dm.StopCapture());
             Thread.Sleep(200);
@@ -233,6 +236,22 @@ namespace Tests
             Asn1ResponseMessage frame = _dm.FetchFrame();
             Assert.Equal(Asn1ErrorCode.Success, frame.ResError.ErrCode);
             Assert.Equal(_image, frame.ResData.GetSample());
+        }
+
+        private static Asn1ResponseMessage RequestInParts(int port, Asn1RequestCode code)
+        {
+            byte[] request = UidaiAsn1HelperLinux.EncodeRequest(new Asn1RequestMessage { MsgType = Asn1MessageType.Request, ReqCode = code, ReqId = "in parts" });
+            using (var client = new TcpClient("127.0.0.1", port))
+            {
+                NetworkStream stream = client.GetStream();
+                stream.Write(request, 0, 5);
+                Thread.Sleep(300);
+                stream.Write(request, 5, request.Length - 5);
+                stream.ReadTimeout = 3000;
+                byte[] buffer = new byte[65536];
+                int n = stream.Read(buffer, 0, buffer.Length);
+                return UidaiAsn1HelperLinux.DecodeResponse(buffer.Take(n).ToArray());
+            }
         }
 
         [Fact]

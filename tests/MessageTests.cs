@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using BioBImpl;
 using UidaiXml;
@@ -74,11 +75,12 @@ namespace Tests
         }
 
         [Fact]
-        public void Asn1RequestOfAnotherShapeDecodesToDefaults()
+        public void Asn1RequestOfAnotherShapeOrCutShortIsRefused()
         {
-            Asn1RequestMessage decoded = UidaiAsn1HelperLinux.DecodeRequest(new byte[] { 0x04, 0x01, 0x00 });
+            byte[] bytes = UidaiAsn1HelperLinux.EncodeRequest(new Asn1RequestMessage { MsgType = Asn1MessageType.Request, ReqCode = Asn1RequestCode.GetSample, ReqId = "r1" });
 
-            Assert.Null(decoded.ReqId);
+            Assert.Throws<ArgumentException>(() => UidaiAsn1HelperLinux.DecodeRequest(new byte[] { 0x04, 0x01, 0x00 }));
+            Assert.Throws<ArgumentException>(() => UidaiAsn1HelperLinux.DecodeRequest(bytes.Take(5).ToArray()));
         }
 
         [Fact]

@@ -19,6 +19,10 @@ namespace BioBImpl
     {
         TTrace _tt;
         PortManager _ports;
+        /// <summary>
+        /// Client calls and the library's callbacks use the connector lists from different
+        /// threads; each use holds the lock on this object.
+        /// </summary>
         List<DeviceConnector> _deviceConnectors;
         List<DataConnector> _dataConnectors;
         List<VideoConnector> _videoConnectors;
@@ -195,7 +199,11 @@ namespace BioBImpl
         {
             this._tt.TraceInfo("Start capture {0}", device);
             var dc = GetDeviceConnector(device);
-            dc.CurrentBioPos = bioPos;
+            // A device without a connector, e.g. just disconnected, fails in the library call.
+            if (dc != null)
+            {
+                dc.CurrentBioPos = bioPos;
+            }
             int vport = 0;
             this.BBBeginAcquisitionProcess(device, bioPos, BioBImpressionTypes.BIOB_FINGERPRINT_FLAT);
             var dg = this.GetVideoConnector(device);
@@ -227,13 +235,17 @@ namespace BioBImpl
         public void RemoveSample(string id)
         {
             this._tt.TraceInfo("Remove sample {0}", id);
-            for (int i = 0; i < _dataConnectors.Count; ++i)
+            // Walks backwards so removing an entry does not skip the next one.
+            lock (this)
             {
-                var dc = this._dataConnectors[i];
-                if (dc.ReqId == id)
+                for (int i = this._dataConnectors.Count - 1; i >= 0; --i)
                 {
-                    this._dataConnectors.Remove(dc);
-                    dc.Dispose();
+                    var dc = this._dataConnectors[i];
+                    if (dc.ReqId == id)
+                    {
+                        this._dataConnectors.Remove(dc);
+                        dc.Dispose();
+                    }
                 }
             }
         }
@@ -244,20 +256,23 @@ namespace BioBImpl
         /// </summary>
         public void Shutdown()
         {
-            for (int i = this._deviceConnectors.Count - 1; i >= 0; --i)
+            lock (this)
             {
-                var dc = this._deviceConnectors[i];
-                DeviceInfoArgs args = new DeviceInfoArgs(dc.Device, dc.Port);
-                DeviceRemoved(this, args);
-                this._deviceConnectors.Remove(dc);
-                dc.Dispose();
-            }
+                for (int i = this._deviceConnectors.Count - 1; i >= 0; --i)
+                {
+                    var dc = this._deviceConnectors[i];
+                    DeviceInfoArgs args = new DeviceInfoArgs(dc.Device, dc.Port);
+                    DeviceRemoved(this, args);
+                    this._deviceConnectors.Remove(dc);
+                    dc.Dispose();
+                }
 
-            for (int i = this._videoConnectors.Count - 1; i >= 0; --i)
-            {
-                var dc = this._videoConnectors[i];
-                this._videoConnectors.Remove(dc);
-                dc.Dispose();
+                for (int i = this._videoConnectors.Count - 1; i >= 0; --i)
+                {
+                    var dc = this._videoConnectors[i];
+                    this._videoConnectors.Remove(dc);
+                    dc.Dispose();
+                }
             }
         }
 
@@ -410,7 +425,10 @@ namespace BioBImpl
                     }
                 }
                 dconnector.Received += this.DataConnector_Received;
-                this._dataConnectors.Add(dconnector);
+                lock (this)
+                {
+                    this._dataConnectors.Add(dconnector);
+                }
 
                 // DataAvailable handlers supply the request id and the event. Both are read only
                 // after the handlers return.
@@ -430,20 +448,23 @@ namespace BioBImpl
         {
             string device = Unicode.PtrToStringUni(pwDevID);
             this._tt.TraceInfoHigh("Device disonnected {0}", device);
-            var dc = GetDeviceConnector(device);
-            if (dc != null)
+            lock (this)
             {
-                var args = new DeviceInfoArgs(dc.Device, dc.Port);
-                this.DeviceRemoved(this, args);
-                this._deviceConnectors.Remove(dc);
-                dc.Dispose();
-            }
+                var dc = GetDeviceConnector(device);
+                if (dc != null)
+                {
+                    var args = new DeviceInfoArgs(dc.Device, dc.Port);
+                    this.DeviceRemoved(this, args);
+                    this._deviceConnectors.Remove(dc);
+                    dc.Dispose();
+                }
 
-            var vcon = GetVideoConnector(device);
-            if (vcon != null)
-            {
-                this._videoConnectors.Remove(vcon);
-                vcon.Dispose();
+                var vcon = GetVideoConnector(device);
+                if (vcon != null)
+                {
+                    this._videoConnectors.Remove(vcon);
+                    vcon.Dispose();
+                }
             }
         }
 
@@ -535,11 +556,14 @@ namespace BioBImpl
         /// </summary>
         string FindDevice(int port)
         {
-            foreach (var dc in this._deviceConnectors)
+            lock (this)
             {
-                if (dc.Port == port)
+                foreach (var dc in this._deviceConnectors)
                 {
-                    return dc.Device;
+                    if (dc.Port == port)
+                    {
+                        return dc.Device;
+                    }
                 }
             }
             return null;
@@ -547,17 +571,20 @@ namespace BioBImpl
 
         void RemoveDevice(string device)
         {
-            var dc = GetDeviceConnector(device);
-            if (dc != null)
+            lock (this)
             {
-                dc.Dispose();
-                this._deviceConnectors.Remove(dc);
-            }
-            var dcon = GetVideoConnector(device);
-            if (dcon != null)
-            {
-                dcon.Dispose();
-                this._videoConnectors.Remove(dcon);
+                var dc = GetDeviceConnector(device);
+                if (dc != null)
+                {
+                    dc.Dispose();
+                    this._deviceConnectors.Remove(dc);
+                }
+                var dcon = GetVideoConnector(device);
+                if (dcon != null)
+                {
+                    dcon.Dispose();
+                    this._videoConnectors.Remove(dcon);
+                }
             }
             bool isOpened = false;
             this.BBIsDeviceOpened(device, ref isOpened);
@@ -573,46 +600,51 @@ namespace BioBImpl
         /// </summary>
         void PublishDevice(DeviceIdentifierListTypeDevice dev)
         {
-            if (dev.Modality == BiometricModality.Iris &&
-                GetDeviceConnector(dev.DeviceId) == null)
+            // The enumerator, the device-count callback and a reset may publish at once; the lock keeps
+            // the check and the list updates of one publish together.
+            lock (this)
             {
-                bool isOpened = false;
-                this.BBOpenDevice(dev.DeviceId, true);
-                this.BBIsDeviceOpened(dev.DeviceId, ref isOpened);
-                // A device that stays closed after BBOpenDevice gets no connectors and raises no
-                // event.
-                if (isOpened)
+                if (dev.Modality == BiometricModality.Iris &&
+                    GetDeviceConnector(dev.DeviceId) == null)
                 {
-                    int port = this._ports.NextDevicePort;
-                    var dc = new DeviceConnector(dev.DeviceId, port);
-                    dc.Received += this.DeviceConnector_Received;
+                    bool isOpened = false;
+                    this.BBOpenDevice(dev.DeviceId, true);
+                    this.BBIsDeviceOpened(dev.DeviceId, ref isOpened);
+                    // A device that stays closed after BBOpenDevice gets no connectors and raises no
+                    // event.
+                    if (isOpened)
+                    {
+                        int port = this._ports.NextDevicePort;
+                        var dc = new DeviceConnector(dev.DeviceId, port);
+                        dc.Received += this.DeviceConnector_Received;
 
-                    // The connector is listed before callbacks are registered, so a callback that
-                    // fires at once can already find it.
-                    this._deviceConnectors.Add(dc);
-                    this.RegisterCallbacks(dev.DeviceId);
-                    this.BBSetProperty(dev.DeviceId, "MANUAL_CAPTURE_ENABLE", "TRUE");
-                    this.BBSetProperty(dev.DeviceId, "IMAGE_WIDTH", "640");
-                    this.BBSetProperty(dev.DeviceId, "IMAGE_HEIGHT", "480");
-                    this.BBSetProperty(dev.DeviceId, "AUTOCAPTURE_OVERRIDE_TIME", "300000");
-                    // Defaults to "TRUE" when the setting is absent, and is upper-cased so a
-                    // setting of "true" is sent as "TRUE".
-                    var imgcomp = ConfigurationManager.AppSettings["ImageCompensation"] ?? "TRUE";
-                    this._tt.TraceInfo("Set ImageCompensation = {0}", imgcomp);
-                    this.BBSetProperty(dev.DeviceId, "IMAGE_COMPENSATION", imgcomp.ToUpperInvariant());
-                    DeviceProperties dprops = null;
-                    // Read after all properties are set, so DeviceConnected reports the values
-                    // actually applied.
-                    this.BBGetProperties(dev.DeviceId, ref dprops);
+                        // The connector is listed before callbacks are registered, so a callback that
+                        // fires at once can already find it.
+                        this._deviceConnectors.Add(dc);
+                        this.RegisterCallbacks(dev.DeviceId);
+                        this.BBSetProperty(dev.DeviceId, "MANUAL_CAPTURE_ENABLE", "TRUE");
+                        this.BBSetProperty(dev.DeviceId, "IMAGE_WIDTH", "640");
+                        this.BBSetProperty(dev.DeviceId, "IMAGE_HEIGHT", "480");
+                        this.BBSetProperty(dev.DeviceId, "AUTOCAPTURE_OVERRIDE_TIME", "300000");
+                        // Defaults to "TRUE" when the setting is absent, and is upper-cased so a
+                        // setting of "true" is sent as "TRUE".
+                        var imgcomp = ConfigurationManager.AppSettings["ImageCompensation"] ?? "TRUE";
+                        this._tt.TraceInfo("Set ImageCompensation = {0}", imgcomp);
+                        this.BBSetProperty(dev.DeviceId, "IMAGE_COMPENSATION", imgcomp.ToUpperInvariant());
+                        DeviceProperties dprops = null;
+                        // Read after all properties are set, so DeviceConnected reports the values
+                        // actually applied.
+                        this.BBGetProperties(dev.DeviceId, ref dprops);
 
-                    // The video connector is added only after setup. Preview frames that arrive
-                    // earlier are dropped by the null check in OnBBPreview.
-                    int vport = this._ports.NextVideoPort;
-                    var vcon = new VideoConnector(dev.DeviceId, vport);
-                    vcon.Received += this.VideoConnector_Received;
-                    this._videoConnectors.Add(vcon);
-                    DeviceInfoArgs args = new DeviceInfoArgs(dev, dprops, port);
-                    this.DeviceConnected(this, args);
+                        // The video connector is added only after setup. Preview frames that arrive
+                        // earlier are dropped by the null check in OnBBPreview.
+                        int vport = this._ports.NextVideoPort;
+                        var vcon = new VideoConnector(dev.DeviceId, vport);
+                        vcon.Received += this.VideoConnector_Received;
+                        this._videoConnectors.Add(vcon);
+                        DeviceInfoArgs args = new DeviceInfoArgs(dev, dprops, port);
+                        this.DeviceConnected(this, args);
+                    }
                 }
             }
         }
@@ -623,12 +655,15 @@ namespace BioBImpl
         /// </summary>
         private DeviceConnector GetDeviceConnector(string device)
         {
-            for (int i = 0; i < this._deviceConnectors.Count; ++i)
+            lock (this)
             {
-                var dc = this._deviceConnectors[i];
-                if (dc.Device == device)
+                for (int i = 0; i < this._deviceConnectors.Count; ++i)
                 {
-                    return dc;
+                    var dc = this._deviceConnectors[i];
+                    if (dc.Device == device)
+                    {
+                        return dc;
+                    }
                 }
             }
             return null;
@@ -636,12 +671,15 @@ namespace BioBImpl
 
         VideoConnector GetVideoConnector(string device)
         {
-            for (int i = 0; i < this._videoConnectors.Count; ++i)
+            lock (this)
             {
-                var dc = this._videoConnectors[i];
-                if (dc.Device == device)
+                for (int i = 0; i < this._videoConnectors.Count; ++i)
                 {
-                    return dc;
+                    var dc = this._videoConnectors[i];
+                    if (dc.Device == device)
+                    {
+                        return dc;
+                    }
                 }
             }
             return null;

@@ -144,8 +144,10 @@ namespace BioBImpl
 			IntPtr ptr = IntPtr.Zero;
 			int result = prm_BioB_GetProperty( Unicode.StringUniToBytes( pwDevId ), Unicode.StringUniToBytes( pwPropertyName ), ref ptr );
 			// The out value is set before the result is checked, so pptrWval is assigned even when
-			// the call then throws.
+			// the call then throws. The library's string is freed once it has been copied.
 			pptrWval = Unicode.PtrToStringUni( ptr );
+			if ( result != (int)BioBErrorCodes.BIOB_SUCCESS ) throw new BioBaseError( result );
+			result = prm_BioB_Free( ptr );
 			if ( result != (int)BioBErrorCodes.BIOB_SUCCESS ) throw new BioBaseError( result );
 		}
 		protected void BBSetProperty( string pwDevId, string pwPropertyName, string ptrWval )
@@ -219,12 +221,12 @@ namespace BioBImpl
 			BioBSerializer bbs = new BioBSerializer();
 			string data = bbs.Serialize( bb );
 			BioBSetOutputData bbdata = new BioBSetOutputData();
-			// The serialized XML is copied into unmanaged memory that this method owns. It is
-			// released only after the native call returns, so the library must not keep the
-			// pointer past that call.
-			bbdata.Buffer = Marshal.StringToHGlobalAuto( data );
-			// This is the length of the string in characters, not the size of the allocated buffer
-			// in bytes.
+			// The serialized XML is copied into unmanaged memory that this method owns, as
+			// single-byte text. It is released only after the native call returns, so the library
+			// must not keep the pointer past that call.
+			bbdata.Buffer = Marshal.StringToHGlobalAnsi( data );
+			// This is the length of the string in characters, which for single-byte text is also
+			// its size in bytes.
 			bbdata.BufferSize = data.Length;
 			// The buffer holds text, so the format is marked as a string. No extension structure,
 			// structure name or transaction id is supplied.

@@ -18,6 +18,10 @@ namespace BioBImpl
     {
         private TTrace _tt;
         private PortManager _ports;
+        /// <summary>
+        /// Client calls and the vendor callbacks use the connector lists from different threads;
+        /// each use holds the lock on this object.
+        /// </summary>
         private List<DeviceConnector>                    _deviceConnectors;
         private List<DataConnector>                      _dataConnectors;
         private List<VideoConnector>                     _videoConnectors;
@@ -216,7 +220,9 @@ namespace BioBImpl
             // CurrentBioPos keeps the requested position, not vendorPos. With SingleFinger set to
             // FULL, a single finger is acquired as a flat hand. The later LED and feedback
             // callbacks still see the single-finger position, which falls to their default cases.
-            dc.CurrentBioPos = bioPos;
+            // A device without a connector, e.g. just unplugged, fails in the calls below.
+            if (dc != null)
+                dc.CurrentBioPos = bioPos;
             BioPosLeds(device, bioPos, false);
 
             int videoPort = 0;
@@ -301,14 +307,18 @@ namespace BioBImpl
         public void RemoveSample(string id)
         {
             _tt.TraceInfo("Remove sample {0}", id);
-            // Disposes every data connector whose request id matches.
-            for (int i = 0; i < _dataConnectors.Count; i++)
+            // Disposes every data connector whose request id matches. The loop walks backwards, so
+            // removing an entry does not skip the next one.
+            lock (this)
             {
-                DataConnector dc = _dataConnectors[i];
-                if (dc.ReqId == id)
+                for (int i = _dataConnectors.Count - 1; i >= 0; i--)
                 {
-                    _dataConnectors.Remove(dc);
-                    dc.Dispose();
+                    DataConnector dc = _dataConnectors[i];
+                    if (dc.ReqId == id)
+                    {
+                        _dataConnectors.Remove(dc);
+                        dc.Dispose();
+                    }
                 }
             }
         }
@@ -321,19 +331,22 @@ namespace BioBImpl
             // The loop walks backwards because it removes entries while iterating. DeviceRemoved
             // is raised before each connector is disposed. Data connectors and the vendor API are
             // left for Dispose.
-            for (int i = _deviceConnectors.Count - 1; i >= 0; i--)
+            lock (this)
             {
-                DeviceConnector dc = _deviceConnectors[i];
-                DeviceInfoArgs as0 = new DeviceInfoArgs(dc.Device, dc.Port);
-                DeviceRemoved(this, as0);
-                _deviceConnectors.Remove(dc);
-                dc.Dispose();
-            }
-            for (int i = _videoConnectors.Count - 1; i >= 0; i--)
-            {
-                VideoConnector vc = _videoConnectors[i];
-                _videoConnectors.Remove(vc);
-                vc.Dispose();
+                for (int i = _deviceConnectors.Count - 1; i >= 0; i--)
+                {
+                    DeviceConnector dc = _deviceConnectors[i];
+                    DeviceInfoArgs as0 = new DeviceInfoArgs(dc.Device, dc.Port);
+                    DeviceRemoved(this, as0);
+                    _deviceConnectors.Remove(dc);
+                    dc.Dispose();
+                }
+                for (int i = _videoConnectors.Count - 1; i >= 0; i--)
+                {
+                    VideoConnector vc = _videoConnectors[i];
+                    _videoConnectors.Remove(vc);
+                    vc.Dispose();
+                }
             }
         }
         
@@ -697,7 +710,10 @@ namespace BioBImpl
                     // The connector is listening and stored before DataAvailable tells anyone its
                     // port.
                     da.Received += new EventHandler<DataConnnectorReceivedArgs>(DataConnector_Received);
-                    _dataConnectors.Add(da);
+                    lock (this)
+                    {
+                        _dataConnectors.Add(da);
+                    }
 
                     DataAvailableArgs as1 = new DataAvailableArgs(port);
                     DataAvailable(this, as1);
@@ -719,22 +735,25 @@ namespace BioBImpl
             string device = Unicode.PtrToStringUni(pwDevID);
             _tt.TraceInfoHigh("Device disonnected {0}", device);
 
-            DeviceConnector dc = GetDeviceConnector(device);
-            if (dc != null)
+            lock (this)
             {
-                // DeviceRemoved is raised while the connector is still listed and undisposed, so
-                // handlers see its device and port.
-                DeviceInfoArgs as0 = new DeviceInfoArgs(dc.Device, dc.Port);
-                DeviceRemoved(this, as0);
-                _deviceConnectors.Remove(dc);
-                dc.Dispose();
-            }
+                DeviceConnector dc = GetDeviceConnector(device);
+                if (dc != null)
+                {
+                    // DeviceRemoved is raised while the connector is still listed and undisposed, so
+                    // handlers see its device and port.
+                    DeviceInfoArgs as0 = new DeviceInfoArgs(dc.Device, dc.Port);
+                    DeviceRemoved(this, as0);
+                    _deviceConnectors.Remove(dc);
+                    dc.Dispose();
+                }
 
-            VideoConnector vc = GetVideoConnector(device);
-            if (vc != null)
-            {
-                _videoConnectors.Remove(vc);
-                vc.Dispose();
+                VideoConnector vc = GetVideoConnector(device);
+                if (vc != null)
+                {
+                    _videoConnectors.Remove(vc);
+                    vc.Dispose();
+                }
             }
         }
         
@@ -887,10 +906,13 @@ namespace BioBImpl
         private string FindDevice(int port)
         {
             // Returns the first matching connector, or null when none uses the port.
-            foreach (DeviceConnector dc in _deviceConnectors)
+            lock (this)
             {
-                if (dc.Port == port)
-                    return dc.Device;
+                foreach (DeviceConnector dc in _deviceConnectors)
+                {
+                    if (dc.Port == port)
+                        return dc.Device;
+                }
             }
             return null;
         }
@@ -900,18 +922,21 @@ namespace BioBImpl
         /// 
         private void RemoveDevice(string device)
         {
-            DeviceConnector dc = GetDeviceConnector(device);
-            if (dc != null)
+            lock (this)
             {
-                dc.Dispose();
-                _deviceConnectors.Remove(dc);
-            }
+                DeviceConnector dc = GetDeviceConnector(device);
+                if (dc != null)
+                {
+                    dc.Dispose();
+                    _deviceConnectors.Remove(dc);
+                }
 
-            VideoConnector vc = GetVideoConnector(device);
-            if (vc != null)
-            {
-                vc.Dispose();
-                _videoConnectors.Remove(vc);
+                VideoConnector vc = GetVideoConnector(device);
+                if (vc != null)
+                {
+                    vc.Dispose();
+                    _videoConnectors.Remove(vc);
+                }
             }
 
             bool bOpen = false;
@@ -927,8 +952,9 @@ namespace BioBImpl
         /// 
         private void PublishDevice(DeviceIdentifierListTypeDevice dev)
         {
-            // Publishing runs on the background enumerator and from the device-count callback. The
-            // lock keeps two publishes from interleaving their port allocation and list updates.
+            // Publishing runs on the background enumerator, from the device-count callback and on a
+            // reset. The lock keeps two publishes from interleaving their port allocation and list
+            // updates.
             lock (this)
             {
                 bool bOpen = false;
@@ -1031,11 +1057,14 @@ namespace BioBImpl
         private DeviceConnector GetDeviceConnector(string device)
         {
             // Linear search by device id. Returns the first match, or null.
-            for (int i = 0; i < _deviceConnectors.Count; i++)
+            lock (this)
             {
-                DeviceConnector dc = _deviceConnectors[i];
-                if (dc.Device == device)
-                    return dc;
+                for (int i = 0; i < _deviceConnectors.Count; i++)
+                {
+                    DeviceConnector dc = _deviceConnectors[i];
+                    if (dc.Device == device)
+                        return dc;
+                }
             }
             return null;
         }
@@ -1045,11 +1074,14 @@ namespace BioBImpl
         /// 
         private VideoConnector GetVideoConnector(string device)
         {
-            for (int i = 0; i < _videoConnectors.Count; i++)
+            lock (this)
             {
-                VideoConnector vc = _videoConnectors[i];
-                if (vc.Device == device)
-                    return vc;
+                for (int i = 0; i < _videoConnectors.Count; i++)
+                {
+                    VideoConnector vc = _videoConnectors[i];
+                    if (vc.Device == device)
+                        return vc;
+                }
             }
             return null;
         }

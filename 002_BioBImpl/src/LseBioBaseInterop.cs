@@ -255,11 +255,14 @@ namespace BioBImpl
 			IntPtr pws = IntPtr.Zero;
 			int e = BioB_GetProperty(Unicode.StringUniToBytes(pwDevId), Unicode.StringUniToBytes(pwPropertyName), ref pws);
             // The output string is read before the error check, so pptrWval is filled even when
-            // the call then throws. The pointer is not passed to BioB_Free here, unlike the XML
-            // getters. A caller that owns it can release it through BBFree.
+            // the call then throws. As with the XML getters, the library's string is freed once it
+            // has been copied.
             pptrWval = Unicode.PtrToStringUni(pws);
 			if (e != 0)
 				throw new BioBaseError(e);
+            e = BioB_Free(pws);
+            if (e != 0)
+                throw new BioBaseError(e);
 		}
 		
 		protected void BBSetProperty(string pwDevId, string pwPropertyName, string ptrWval)
@@ -354,10 +357,9 @@ namespace BioBImpl
             BioBSerializer bbs = new BioBSerializer();
             string config = bbs.Serialize(bb);
             BioBSetOutputData data = new BioBSetOutputData();
-            // StringToHGlobalAuto picks the platform's default character set, while BufferSize
-            // below counts UTF-16 characters, not bytes. Both sizes are handed on, so keep them
-            // consistent with what the native side reads.
-            data.Buffer = Marshal.StringToHGlobalAuto(config);
+            // The XML goes out as single-byte text, so BufferSize, the count of its characters, is
+            // also the count of its bytes.
+            data.Buffer = Marshal.StringToHGlobalAnsi(config);
             data.BufferSize = config.Length;
             data.FormatType = BioBOutputDataFormat.BIOB_OUT_XML;
             data.pExtStruct = IntPtr.Zero;
@@ -373,7 +375,7 @@ namespace BioBImpl
                 // this overload get no failure signal.
                 Trace.WriteLine(e.Message);
             }
-            // Frees the buffer from StringToHGlobalAuto after the call. Any BioBaseError raised
+            // Frees the buffer from StringToHGlobalAnsi after the call. Any BioBaseError raised
             // inside is caught and traced above, so this line is reached for those errors. Any
             // other exception skips it and the buffer stays allocated.
             Marshal.FreeHGlobal(data.Buffer);

@@ -30,14 +30,11 @@ namespace BioBImpl
                 rq.ReqCode = (Asn1RequestCode)vals[1];
                 rq.ReqId = (string)vals[2];
             }
-            catch (ArgumentNullException)
+            catch (BerConversionException e)
             {
-            }
-            catch (ArgumentException)
-            {
-            }
-            catch (BerConversionException)
-            {
+                // A buffer that does not decode is refused, as a null buffer is, with an
+                // ArgumentException.
+                throw new ArgumentException(e.Message, e);
             }
 
             return rq;
@@ -76,14 +73,11 @@ namespace BioBImpl
                 rs.ResData.SampleFormat = (string)vals[4];
                 rs.ResData.SetSample((byte[])vals[5]);
             }
-            catch (ArgumentNullException)
+            catch (BerConversionException e)
             {
-            }
-            catch (ArgumentException)
-            {
-            }
-            catch (BerConversionException)
-            {
+                // A buffer that does not decode is refused, as a null buffer is, with an
+                // ArgumentException.
+                throw new ArgumentException(e.Message, e);
             }
 
             return rs;

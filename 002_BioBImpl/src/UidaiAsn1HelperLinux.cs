@@ -28,9 +28,13 @@ namespace BioBImpl
             byte[] contents = null;
 
             byte[] remaining = Asn1Decoder.GenASN1DERDecoding(toDecode, ref containedType, ref contents);
-            // A buffer that is not a sequence yields a message with default fields, with no
-            // exception.
-            if (containedType == Asn1DataType.Sequence && contents != null)
+            // A buffer that is not a whole sequence, e.g. a request not yet fully received, is
+            // refused with an ArgumentException.
+            if (containedType != Asn1DataType.Sequence || contents == null)
+            {
+                throw new ArgumentException("Not an ASN.1 request");
+            }
+            else
             {
                 int condTest = 0;
                 string assertTest = String.Empty;
@@ -78,7 +82,11 @@ namespace BioBImpl
             byte[] contents = null;
 
             byte[] remaining = Asn1Decoder.GenASN1DERDecoding(toDecode, ref containedType, ref contents);
-            if (containedType == Asn1DataType.Sequence && contents != null)
+            if (containedType != Asn1DataType.Sequence || contents == null)
+            {
+                throw new ArgumentException("Not an ASN.1 response");
+            }
+            else
             {
                 // top-level tag group
                 int condTest = 0;

@@ -80,6 +80,8 @@ namespace BioBImpl {
 		/// </summary>
 		protected virtual void Dispose(bool disposing) {
 			if (disposing) {
+				// the heartbeat stops before the manager it pings goes
+				_heartbeat.CancelAsync();
 				_bba.Dispose();
 				_mgr.Dispose();
 				_heartbeat.Dispose();
@@ -131,9 +133,8 @@ namespace BioBImpl {
 			while (!_heartbeat.CancellationPending) {
 				Thread.Sleep(1000);
 
-				// The post-increment fires one tick late. With refreshRate 5, a ping goes out on
-				// the 6th one-second sleep, then every 6 seconds.
-				if (pingCount++ >= refreshRate) {
+				// With refreshRate 5, a ping goes out on every 5th one-second sleep.
+				if (++pingCount >= refreshRate) {
 					pingCount = 0;
 					// A failed ping raises RestartRequired and ends the loop. The worker starts
 					// again only on a later connect response.

@@ -22,13 +22,14 @@ namespace BioBImpl
 
         public static Uri ParseUri(string name)
         {
-            // A string with exactly one colon is taken as "host:port"; anything else, including a
-            // full URI, falls through to Uri parsing.
+            // A string with exactly one colon and a number after it is taken as "host:port";
+            // anything else, including a full URI, falls through to Uri parsing.
             string[] tokens = name.Split(':');
-            if (tokens.Length == 2)
+            int port;
+            if (tokens.Length == 2 && int.TryParse(tokens[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out port))
             {
                 // "host:port"
-                UriBuilder builder = new UriBuilder("tcp", tokens[0], int.Parse(tokens[1], CultureInfo.InvariantCulture));
+                UriBuilder builder = new UriBuilder("tcp", tokens[0], port);
                 return builder.Uri;
             }
 
