@@ -122,8 +122,7 @@ namespace VendorDeviceManager
 
                             // Something went wrong, so the client connection is probably not there any more. So remove it from our list.
                             _tt.TraceInfoHigh("Connector '{0}' removes closed connection from '{1}'", this, RemoteOf(_states[i]));
-                            _states[i].Dispose();
-                            _states.RemoveAt(i);
+                            RemoveState(_states[i]);
                         }
                         catch (ObjectDisposedException)
                         {
