@@ -1,6 +1,3 @@
-using System;
-using Libraries.Tracing;
-
 namespace BioBXml
 {
     // Define C++ Enums

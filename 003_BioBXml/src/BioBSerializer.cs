@@ -23,12 +23,10 @@ namespace BioBXml
             // The same encoding writes and decodes the stream, so the bytes round-trip to the same
             // text.
             UTF8Encoding encoding = new UTF8Encoding();
-            XmlTextWriter XmlTextWriter = new XmlTextWriter(ms, encoding);
-            Serialize(XmlTextWriter, o);
-            // The writer is not flushed before ToArray, so any output it still buffers is not in
-            // ms.
-            string res = encoding.GetString(ms.ToArray());
-            return res;
+            XmlTextWriter writer = new XmlTextWriter(ms, encoding);
+            // Serialize flushes the writer, so ms holds the whole document.
+            Serialize(writer, o);
+            return encoding.GetString(ms.ToArray());
         }
 
         /// <remarks/>
@@ -40,8 +38,7 @@ namespace BioBXml
             StringReader sr = new StringReader(s);
             // Reads through BioBXmlReader so namespace declarations in the input are ignored.
             BioBXmlReader xr = new BioBXmlReader(sr);
-            object o = Deserialize(xr);
-            return o;
+            return Deserialize(xr);
         }
     }
 }
