@@ -11,8 +11,8 @@ namespace VendorDeviceManager
 		public DeviceConnector(string device, int port) : base(port)
 		{
 			Device = device;
-			// The mask starts at 1 and changes only when a handler sets EventUri.
-			EventMask = 1;
+			// The mask starts at Complete and changes only when a handler sets EventUri.
+			EventMask = (byte)EventCategories.Complete;
 		}
 
 		public string Device { get; private set; }

@@ -23,7 +23,7 @@ namespace VendorDeviceManager
 			_lock = new ReaderWriterLock();
 			// A base outside 1025 to 89999 leaves every counter at 0, so every port given out is
 			// 0.
-			if ((portBase > 1024 && portBase < 90000))
+			if (portBase > 1024 && portBase < 90000)
 			{
 				_deviceBase = _devicePort = portBase;
 				_videoBase = _videoPort = portBase + 10;

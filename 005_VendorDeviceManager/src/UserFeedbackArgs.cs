@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BioBXml;
 using DeviceEvent;
-using UidaiXml;
 
 namespace VendorDeviceManager
 {
