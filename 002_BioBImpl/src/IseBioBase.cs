@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
-using System.Xml.Serialization;
 using Libraries.Tracing;
 using BioBXml;
 using VendorDeviceManager;
@@ -37,8 +36,8 @@ namespace BioBImpl
         BClbkObjectCount _callbackObjectCount = null;
         BClbkUserInput _callbackUserInput = null;
         BClbkUserOutput _callbackUserOutput = null;
-        BClbkAcquisitionStart _callbackAquisitionStart = null;
-        BClbkAcquisitionComplete _callbackAquisitionComplete = null;
+        BClbkAcquisitionStart _callbackAcquisitionStart = null;
+        BClbkAcquisitionComplete _callbackAcquisitionComplete = null;
         BClbkDataAvailable _callbackDataAvailable = null;
         BClbkDisconnect _callbackDisconnect = null;
         BClbkConnect _callbackConnect = null;
@@ -113,9 +112,9 @@ namespace BioBImpl
                     dc.Dispose();
                 }
 
-                foreach (var dc in this._videoConnectors)
+                foreach (var vc in this._videoConnectors)
                 {
-                    dc.Dispose();
+                    vc.Dispose();
                 }
 
                 this.BBClose();
@@ -206,12 +205,12 @@ namespace BioBImpl
             }
             int vport = 0;
             this.BBBeginAcquisitionProcess(device, bioPos, BioBImpressionTypes.BIOB_FINGERPRINT_FLAT);
-            var dg = this.GetVideoConnector(device);
-            if (dg != null)
+            var vc = this.GetVideoConnector(device);
+            if (vc != null)
             {
                 // Clears any earlier frame before the new acquisition sends preview images.
-                dg.SetImageRecord(null);
-                vport = dg.Port;
+                vc.SetImageRecord(null);
+                vport = vc.Port;
             }
             return vport;
         }
@@ -269,9 +268,9 @@ namespace BioBImpl
 
                 for (int i = this._videoConnectors.Count - 1; i >= 0; --i)
                 {
-                    var dc = this._videoConnectors[i];
-                    this._videoConnectors.Remove(dc);
-                    dc.Dispose();
+                    var vc = this._videoConnectors[i];
+                    this._videoConnectors.Remove(vc);
+                    vc.Dispose();
                 }
             }
         }
@@ -393,16 +392,16 @@ namespace BioBImpl
             this._tt.TraceInfo("Data available {0}", device);
 
             var dc = GetDeviceConnector(device);
-            // Bit 0 of the device connector's event mask decides whether samples are delivered at
-            // all.
-            if (dc != null && ((dc.EventMask & 1) > 0))
+            // The Complete bit of the device connector's event mask decides whether samples are
+            // delivered at all.
+            if (dc != null && ((dc.EventMask & (byte)EventCategories.Complete) > 0))
             {
                 BioBData data = (BioBData)Marshal.PtrToStructure(pdata, typeof(BioBData));
                 // A zero-sized sample still yields an empty array and is announced like any other.
-                byte[] b = new byte[data.BufferSize];
+                byte[] sample = new byte[data.BufferSize];
                 if (data.BufferSize > 0)
                 {
-                    Marshal.Copy(data.Buffer, b, 0, data.BufferSize);
+                    Marshal.Copy(data.Buffer, sample, 0, data.BufferSize);
                 }
 
                 // Every SocketException moves on to the next data port. There are 101 attempts in
@@ -414,7 +413,7 @@ namespace BioBImpl
                 {
                     try
                     {
-                        dconnector = new DataConnector(b, detectedObjects, dataStatus, port);
+                        dconnector = new DataConnector(sample, detectedObjects, dataStatus, port);
                     }
                     catch (System.Net.Sockets.SocketException)
                     {
@@ -519,8 +518,8 @@ namespace BioBImpl
             this._callbackObjectCount = new BClbkObjectCount(this.OnBBObjectCount);
             this._callbackUserInput = new BClbkUserInput(this.OnBBUserInput);
             this._callbackUserOutput = new BClbkUserOutput(this.OnBBUserOutput);
-            this._callbackAquisitionStart = new BClbkAcquisitionStart(this.OnBBAcquisitionStart);
-            this._callbackAquisitionComplete = new BClbkAcquisitionComplete(this.OnBBAcquisitionComplete);
+            this._callbackAcquisitionStart = new BClbkAcquisitionStart(this.OnBBAcquisitionStart);
+            this._callbackAcquisitionComplete = new BClbkAcquisitionComplete(this.OnBBAcquisitionComplete);
             this._callbackDataAvailable = new BClbkDataAvailable(this.OnBBDataAvailable);
             this._callbackDisconnect = new BClbkDisconnect(this.OnBBDisconnect);
             this._callbackConnect = new BClbkConnect(this.OnBBConnect);
@@ -535,7 +534,6 @@ namespace BioBImpl
         void RegisterCallbacks()
         {
             this.BBRegisterDeviceCallback(string.Empty, BioBEvents.BIOB_DEVICE_COUNT, this._callbackDeviceCount);
-            return;
         }
 
         /// <summary>
@@ -545,8 +543,8 @@ namespace BioBImpl
         void RegisterCallbacks(string device)
         {
             this.BBRegisterDeviceCallback(device, BioBEvents.BIOB_PREVIEW, this._callbackPreview);
-            this.BBRegisterDeviceCallback(device, BioBEvents.BIOB_ACQUISITION_STARTED, this._callbackAquisitionStart);
-            this.BBRegisterDeviceCallback(device, BioBEvents.BIOB_ACQUISITION_COMPLETED, this._callbackAquisitionComplete);
+            this.BBRegisterDeviceCallback(device, BioBEvents.BIOB_ACQUISITION_STARTED, this._callbackAcquisitionStart);
+            this.BBRegisterDeviceCallback(device, BioBEvents.BIOB_ACQUISITION_COMPLETED, this._callbackAcquisitionComplete);
             this.BBRegisterDeviceCallback(device, BioBEvents.BIOB_DATA_AVAILABLE, this._callbackDataAvailable);
             this.BBRegisterDeviceCallback(device, BioBEvents.BIOB_SCANNER_DISCONNECTED, this._callbackDisconnect);
         }
@@ -579,11 +577,11 @@ namespace BioBImpl
                     dc.Dispose();
                     this._deviceConnectors.Remove(dc);
                 }
-                var dcon = GetVideoConnector(device);
-                if (dcon != null)
+                var vc = GetVideoConnector(device);
+                if (vc != null)
                 {
-                    dcon.Dispose();
-                    this._videoConnectors.Remove(dcon);
+                    vc.Dispose();
+                    this._videoConnectors.Remove(vc);
                 }
             }
             bool isOpened = false;
@@ -675,10 +673,10 @@ namespace BioBImpl
             {
                 for (int i = 0; i < this._videoConnectors.Count; ++i)
                 {
-                    var dc = this._videoConnectors[i];
-                    if (dc.Device == device)
+                    var vc = this._videoConnectors[i];
+                    if (vc.Device == device)
                     {
-                        return dc;
+                        return vc;
                     }
                 }
             }
@@ -693,8 +691,7 @@ namespace BioBImpl
         /// </summary>
         public static IseBioBase Factory(int baseport)
         {
-            IseBioBase iseBioBase = new IseBioBase(baseport);
-            return iseBioBase;
+            return new IseBioBase(baseport);
         }
         #endregion factory
     } 

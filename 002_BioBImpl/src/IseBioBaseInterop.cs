@@ -123,7 +123,7 @@ namespace BioBImpl
 			BioBSerializer bbs = new BioBSerializer();
 			BioBase bb = (BioBase)bbs.Deserialize( Unicode.PtrToStringUni( ptr ) );
 			// Each child element of DeviceProperties becomes one entry, keyed by its element name.
-			foreach ( XmlElement child in ( (XmlElement[])bb.DeviceProperties.Any ) )
+			foreach ( XmlElement child in bb.DeviceProperties.Any )
 			{
 				// Surrounding spaces, tabs and line breaks are stripped from the value. For
 				// example, "\n  500\n" is stored as "500".

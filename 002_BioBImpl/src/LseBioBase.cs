@@ -36,8 +36,8 @@ namespace BioBImpl
         private BClbkObjectCount                         _callbackObjectCount;
         private BClbkUserInput                           _callbackUserInput;
         private BClbkUserOutput                          _callbackUserOutput;
-        private BClbkAcquisitionStart                    _callbackAquisitionStart;
-        private BClbkAcquisitionComplete                 _callbackAquisitionComplete;
+        private BClbkAcquisitionStart                    _callbackAcquisitionStart;
+        private BClbkAcquisitionComplete                 _callbackAcquisitionComplete;
         private BClbkDataAvailable                       _callbackDataAvailable;
         private BClbkDisconnect                          _callbackDisconnect;
         private BClbkConnect                             _callbackConnect;
@@ -237,8 +237,8 @@ namespace BioBImpl
                     // SingleFinger is compared case-insensitively. Only FULL widens a single
                     // finger to the flat hand of the same side. A missing key counts as STANDARD
                     // and passes the position through.
-                    string cascade = ConfigurationManager.AppSettings["SingleFinger"] ?? "STANDARD";
-                    if (cascade.ToUpperInvariant() == "FULL")
+                    string singleFinger = ConfigurationManager.AppSettings["SingleFinger"] ?? "STANDARD";
+                    if (singleFinger.ToUpperInvariant() == "FULL")
                         vendorPos = BioBPositionTypes.BIOB_FINGERPRINT_RIGHT_FOUR_FINGERS;
                     else
                         vendorPos = bioPos;
@@ -248,8 +248,8 @@ namespace BioBImpl
                 case BioBPositionTypes.BIOB_FINGERPRINT_LEFT_MIDDLE:
                 case BioBPositionTypes.BIOB_FINGERPRINT_LEFT_RING  :
                 case BioBPositionTypes.BIOB_FINGERPRINT_LEFT_LITTLE:
-                    cascade = ConfigurationManager.AppSettings["SingleFinger"] ?? "STANDARD";
-                    if (cascade.ToUpperInvariant() == "FULL")
+                    singleFinger = ConfigurationManager.AppSettings["SingleFinger"] ?? "STANDARD";
+                    if (singleFinger.ToUpperInvariant() == "FULL")
                         vendorPos = BioBPositionTypes.BIOB_FINGERPRINT_LEFT_FOUR_FINGERS;
                     else
                         vendorPos = bioPos;
@@ -336,8 +336,7 @@ namespace BioBImpl
                 for (int i = _deviceConnectors.Count - 1; i >= 0; i--)
                 {
                     DeviceConnector dc = _deviceConnectors[i];
-                    DeviceInfoArgs as0 = new DeviceInfoArgs(dc.Device, dc.Port);
-                    DeviceRemoved(this, as0);
+                    DeviceRemoved(this, new DeviceInfoArgs(dc.Device, dc.Port));
                     _deviceConnectors.Remove(dc);
                     dc.Dispose();
                 }
@@ -614,10 +613,10 @@ namespace BioBImpl
             bb.OutputData.StatusLeds = LedStates.ToArray();
             BBSetOutputData(device, bb);
 
-            // Feedback goes out only when the client's event mask has the bit with value 4 set and
-            // at least one finger got an action. The UserFeedback handlers run before the event is
+            // Feedback goes out only when the client's event mask has the Feedback bit set and at
+            // least one finger got an action. The UserFeedback handlers run before the event is
             // sent to the client.
-            if ((dc.EventMask & 4) > 0 && ufba.Feedback.Count > 0)
+            if ((dc.EventMask & (byte)EventCategories.Feedback) > 0 && ufba.Feedback.Count > 0)
             {
                 UserFeedback(this, ufba);
                 dc.Send(ufba.Event);
@@ -677,9 +676,9 @@ namespace BioBImpl
 
                 byte[] NISTImage;
 
-                // Image data is handed out only when the client's event mask has the bit with
-                // value 1 set. A BufferSize of 0 yields an empty image array.
-                if (pdata != IntPtr.Zero && dc != null && (dc.EventMask & 1) > 0)
+                // Image data is handed out only when the client's event mask has the Complete bit
+                // set. A BufferSize of 0 yields an empty image array.
+                if (pdata != IntPtr.Zero && dc != null && (dc.EventMask & (byte)EventCategories.Complete) > 0)
                 {
                     BioBData data = (BioBData)Marshal.PtrToStructure(pdata, typeof(BioBData));
                     NISTImage = new byte[data.BufferSize];
@@ -715,14 +714,14 @@ namespace BioBImpl
                         _dataConnectors.Add(da);
                     }
 
-                    DataAvailableArgs as1 = new DataAvailableArgs(port);
-                    DataAvailable(this, as1);
+                    DataAvailableArgs args = new DataAvailableArgs(port);
+                    DataAvailable(this, args);
                     // ReqId is read back after the handlers ran, so the id they set on the args is
                     // the one RemoveSample later matches.
-                    da.ReqId = as1.ReqId;
+                    da.ReqId = args.ReqId;
 
                     BioPosLeds(device, BioBPositionTypes.BIOB_POSITION_UNKNOWN, false);
-                    dc.Send(as1.Event);
+                    dc.Send(args.Event);
                 }
             }
         }
@@ -742,8 +741,7 @@ namespace BioBImpl
                 {
                     // DeviceRemoved is raised while the connector is still listed and undisposed, so
                     // handlers see its device and port.
-                    DeviceInfoArgs as0 = new DeviceInfoArgs(dc.Device, dc.Port);
-                    DeviceRemoved(this, as0);
+                    DeviceRemoved(this, new DeviceInfoArgs(dc.Device, dc.Port));
                     _deviceConnectors.Remove(dc);
                     dc.Dispose();
                 }
@@ -864,8 +862,8 @@ namespace BioBImpl
             _callbackObjectCount = new BClbkObjectCount(OnBBObjectCount);
             _callbackUserInput = new BClbkUserInput(OnBBUserInput);
             _callbackUserOutput = new BClbkUserOutput(OnBBUserOutput);
-            _callbackAquisitionStart = new BClbkAcquisitionStart(OnBBAcquisitionStart);
-            _callbackAquisitionComplete = new BClbkAcquisitionComplete(OnBBAcquisitionComplete);
+            _callbackAcquisitionStart = new BClbkAcquisitionStart(OnBBAcquisitionStart);
+            _callbackAcquisitionComplete = new BClbkAcquisitionComplete(OnBBAcquisitionComplete);
             _callbackDataAvailable = new BClbkDataAvailable(OnBBDataAvailable);
             _callbackDisconnect = new BClbkDisconnect(OnBBDisconnect);
             _callbackConnect = new BClbkConnect(OnBBConnect);
@@ -893,8 +891,8 @@ namespace BioBImpl
             BBRegisterDeviceCallback(device, BioBEvents.BIOB_OBJECT_COUNT, _callbackObjectCount);
             BBRegisterDeviceCallback(device, BioBEvents.BIOB_SCANNER_USERINPUT, _callbackUserInput);
             BBRegisterDeviceCallback(device, BioBEvents.BIOB_SCANNER_USEROUTPUT, _callbackUserOutput);
-            BBRegisterDeviceCallback(device, BioBEvents.BIOB_ACQUISITION_STARTED, _callbackAquisitionStart);
-            BBRegisterDeviceCallback(device, BioBEvents.BIOB_ACQUISITION_COMPLETED, _callbackAquisitionComplete);
+            BBRegisterDeviceCallback(device, BioBEvents.BIOB_ACQUISITION_STARTED, _callbackAcquisitionStart);
+            BBRegisterDeviceCallback(device, BioBEvents.BIOB_ACQUISITION_COMPLETED, _callbackAcquisitionComplete);
             BBRegisterDeviceCallback(device, BioBEvents.BIOB_DATA_AVAILABLE, _callbackDataAvailable);
             BBRegisterDeviceCallback(device, BioBEvents.BIOB_SCANNER_DISCONNECTED, _callbackDisconnect);
             BBRegisterDeviceCallback(device, BioBEvents.BIOB_OBJECT_DETECTED, _callbackDetectObject);
@@ -979,19 +977,19 @@ namespace BioBImpl
 
                     // AutoOverride, AutoContrast and AutoAdjustment default to TRUE when missing.
                     // They are upper-cased before being passed to the device.
-                    var optKey = ConfigurationManager.AppSettings["AutoOverride"] ?? "TRUE";
-                    _tt.TraceInfo("Set AutoOverride = {0}", optKey);
-                    BBSetProperty(dev.DeviceId, "AUTOCAPTURE_OVERRIDE_ON", optKey.ToUpperInvariant());
+                    var setting = ConfigurationManager.AppSettings["AutoOverride"] ?? "TRUE";
+                    _tt.TraceInfo("Set AutoOverride = {0}", setting);
+                    BBSetProperty(dev.DeviceId, "AUTOCAPTURE_OVERRIDE_ON", setting.ToUpperInvariant());
 
                     BBSetProperty(dev.DeviceId, "AUTOCAPTURE_OVERRIDE_MODE", "OnInsufficientQuality");
 
-                    optKey = ConfigurationManager.AppSettings["AutoContrast"] ?? "TRUE";
-                    _tt.TraceInfo("Set AutoContrast = {0}", optKey);
-                    BBSetProperty(dev.DeviceId, "AUTOCONTRAST_ON", optKey.ToUpperInvariant());
+                    setting = ConfigurationManager.AppSettings["AutoContrast"] ?? "TRUE";
+                    _tt.TraceInfo("Set AutoContrast = {0}", setting);
+                    BBSetProperty(dev.DeviceId, "AUTOCONTRAST_ON", setting.ToUpperInvariant());
 
-                    optKey = ConfigurationManager.AppSettings["AutoAdjustment"] ?? "TRUE";
-                    _tt.TraceInfo("Set AutoAdjustment = {0}", optKey);
-                    BBSetProperty(dev.DeviceId, "DEVICE_AUTO_ADJUSTMENT", optKey.ToUpperInvariant());
+                    setting = ConfigurationManager.AppSettings["AutoAdjustment"] ?? "TRUE";
+                    _tt.TraceInfo("Set AutoAdjustment = {0}", setting);
+                    BBSetProperty(dev.DeviceId, "DEVICE_AUTO_ADJUSTMENT", setting.ToUpperInvariant());
 
                     DeviceProperties props = null;
                     BBGetProperties(dev.DeviceId, ref props);
@@ -1005,8 +1003,7 @@ namespace BioBImpl
 
                     // DeviceConnected is raised last, after both the device and the video
                     // connector are in place.
-                    DeviceInfoArgs as1 = new DeviceInfoArgs(dev, props, port);
-                    DeviceConnected(this, as1);
+                    DeviceConnected(this, new DeviceInfoArgs(dev, props, port));
                 }
             }
         }
@@ -1091,8 +1088,7 @@ namespace BioBImpl
         /// 
         public static LseBioBase Factory(int baseport)
         {
-            LseBioBase bb = new LseBioBase(baseport);
-            return bb;
+            return new LseBioBase(baseport);
         }
     }
 }

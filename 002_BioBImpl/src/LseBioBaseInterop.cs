@@ -128,10 +128,10 @@ namespace BioBImpl
 			int e = BioB_OpenDevice(Unicode.StringUniToBytes(pwDevId), reset);
             switch (e)
             {
-                case 0:
-                // Besides 0, the return code 65538 is also treated as a successful open. Any other
+                case (int)BioBErrorCodes.BIOB_SUCCESS:
+                // A device that is already open also counts as a successful open. Any other
                 // nonzero code throws.
-                case 65538:
+                case (int)BioBErrorCodes.BIOB_DEVICE_ALREADY_OPENED:
                     break;
                 default:
                     throw new BioBaseError(e);

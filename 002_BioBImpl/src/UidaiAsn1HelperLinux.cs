@@ -36,17 +36,17 @@ namespace BioBImpl
             }
             else
             {
-                int condTest = 0;
-                string assertTest = String.Empty;
+                int number = 0;
+                string text = String.Empty;
 
                 // Fields are read in encoding order; each decode returns the bytes left after it,
                 // which feed the next.
-                remaining = Asn1Decoder.DecodeInteger(contents, ref condTest);
-                rq.MsgType = (Asn1MessageType)condTest;
-                remaining = Asn1Decoder.DecodeInteger(remaining, ref condTest);
-                rq.ReqCode = (Asn1RequestCode)condTest;
-                remaining = Asn1Decoder.DecodeString(remaining, ref assertTest);
-                rq.ReqId = assertTest;
+                remaining = Asn1Decoder.DecodeInteger(contents, ref number);
+                rq.MsgType = (Asn1MessageType)number;
+                remaining = Asn1Decoder.DecodeInteger(remaining, ref number);
+                rq.ReqCode = (Asn1RequestCode)number;
+                remaining = Asn1Decoder.DecodeString(remaining, ref text);
+                rq.ReqId = text;
             }
 
             return rq;
@@ -61,7 +61,7 @@ namespace BioBImpl
 
             byte[][] tagsError = new byte[2][];
             tagsError[0] = Asn1Encoder.EncodeInteger((int)rs.ResError.ErrCode);
-            tagsError[1] = Asn1Encoder.EncodeInteger((int)rs.ResError.ErrReason);
+            tagsError[1] = Asn1Encoder.EncodeInteger(rs.ResError.ErrReason);
 
             byte[][] tagsTop = new byte[4][];
 
@@ -89,13 +89,13 @@ namespace BioBImpl
             else
             {
                 // top-level tag group
-                int condTest = 0;
-                string assertTest = String.Empty;
+                int number = 0;
+                string text = String.Empty;
 
-                remaining = Asn1Decoder.DecodeInteger(contents, ref condTest);
-                rs.MsgType = (Asn1MessageType)condTest;
-                remaining = Asn1Decoder.DecodeString(remaining, ref assertTest);
-                rs.ResId = assertTest;
+                remaining = Asn1Decoder.DecodeInteger(contents, ref number);
+                rs.MsgType = (Asn1MessageType)number;
+                remaining = Asn1Decoder.DecodeString(remaining, ref text);
+                rs.ResId = text;
 
                 // internal tag group
                 remaining = Asn1Decoder.GenASN1DERDecoding(remaining, ref containedType, ref contents);
@@ -103,10 +103,10 @@ namespace BioBImpl
                 {
                     rs.ResError = new Asn1ErrorInfo();
 
-                    byte[] endTag = Asn1Decoder.DecodeInteger(contents, ref condTest);
-                    rs.ResError.ErrCode = (Asn1ErrorCode)condTest;
-                    endTag = Asn1Decoder.DecodeInteger(endTag, ref condTest);
-                    rs.ResError.ErrReason = condTest;
+                    byte[] groupRemaining = Asn1Decoder.DecodeInteger(contents, ref number);
+                    rs.ResError.ErrCode = (Asn1ErrorCode)number;
+                    groupRemaining = Asn1Decoder.DecodeInteger(groupRemaining, ref number);
+                    rs.ResError.ErrReason = number;
                 }
 
                 // internal tag group
@@ -115,13 +115,13 @@ namespace BioBImpl
                 {
                     rs.ResData = new Asn1BiometricSample();
 
-                    string condSampleType = String.Empty;
-                    byte[] endTag = Asn1Decoder.DecodeString(contents, ref condSampleType);
-                    rs.ResData.SampleFormat = condSampleType;
+                    string sampleFormat = String.Empty;
+                    byte[] groupRemaining = Asn1Decoder.DecodeString(contents, ref sampleFormat);
+                    rs.ResData.SampleFormat = sampleFormat;
 
-                    byte[] condSample = null;
-                    endTag = Asn1Decoder.DecodeOctets(endTag, ref condSample);
-                    rs.ResData.SetSample(condSample);
+                    byte[] sample = null;
+                    groupRemaining = Asn1Decoder.DecodeOctets(groupRemaining, ref sample);
+                    rs.ResData.SetSample(sample);
                 }
             }
 

@@ -174,15 +174,15 @@ namespace BioBImpl {
 				}
 			}
 
-			DeviceManagerEvent.DeviceManagerEventResponse resposnse = UidaiXmlHelper.DeviceManagerEvent(e.Request);
-			if (resposnse != null && resposnse.ConnectResponse != null) {
+			DeviceManagerEvent.DeviceManagerEventResponse response = UidaiXmlHelper.DeviceManagerEvent(e.Request);
+			if (response != null && response.ConnectResponse != null) {
 				_tt.TraceInfoHigh("Connected to device manger '{0}', version '{1}' from vendor '{2}' using UID api version '{3}'",
-					resposnse.ConnectResponse.dmName, resposnse.ConnectResponse.dmVersion, resposnse.ConnectResponse.vendor,
-					resposnse.ConnectResponse.apiVersion);
+					response.ConnectResponse.dmName, response.ConnectResponse.dmVersion, response.ConnectResponse.vendor,
+					response.ConnectResponse.apiVersion);
 				// RunWorkerAsync throws while the worker is busy, so repeated connect responses
 				// keep the single running heartbeat.
 				if (!_heartbeat.IsBusy) {
-					_heartbeat.RunWorkerAsync(resposnse.ConnectResponse.heartBeat);
+					_heartbeat.RunWorkerAsync(response.ConnectResponse.heartBeat);
 				}
 			}
 		}
@@ -235,9 +235,9 @@ namespace BioBImpl {
 							bool detection = false;
 							bool feedback = false;
 							bool overlay = false;
-							// Bit 0x1 is always set so command responses are delivered. For
+							// Complete is always set, so capture-complete events are delivered. For
 							// example, detection plus overlay supported gives 0x1|0x2|0x8 = 0xB.
-							byte eventMask = 1; // response
+							byte eventMask = (byte)EventCategories.Complete;
 							// Code and reason are overwritten per entry, so the last entry
 							// decides: a trailing none resets an earlier failure to Success.
 							// Unsupported categories leave their bit clear without removing
@@ -250,7 +250,7 @@ namespace BioBImpl {
 										break;
 									case DeviceCommand.EventCategoryType.detection:
 										if (device.SupportsDetection) {
-											eventMask |= 0x2; // BioBase.OP_CAPTURE_DETECTION;
+											eventMask |= (byte)EventCategories.Detection;
 											detection = true;
 										}
 										else {
@@ -260,7 +260,7 @@ namespace BioBImpl {
 										break;
 									case DeviceCommand.EventCategoryType.feedback:
 										if (device.SupportsFeedback) {
-											eventMask |= 0x4; // BioBase.OP_CAPTURE_FEEDBACK;
+											eventMask |= (byte)EventCategories.Feedback;
 											feedback = true;
 										}
 										else {
@@ -270,7 +270,7 @@ namespace BioBImpl {
 										break;
 									case DeviceCommand.EventCategoryType.overlay:
 										if (device.SupportsOverlay) {
-											eventMask |= 0x8; // BioBase.OP_OVERLAY;
+											eventMask |= (byte)EventCategories.Overlay;
 											overlay = true;
 										}
 										else {
@@ -302,7 +302,7 @@ namespace BioBImpl {
 						try {
 							BioBXml.BioBPositionTypes expectedPosition = 
 								GetExpectedPosition(request.StartCapture.biometricPosition, request.StartCapture.MissingBiometrics);
-							int expectedObjects = GetExpectedOjects(request.StartCapture.biometricPosition, request.StartCapture.MissingBiometrics);
+							int expectedObjects = GetExpectedObjects(request.StartCapture.biometricPosition, request.StartCapture.MissingBiometrics);
 							// The returned requestId is echoed to the manager. The sample stays
 							// held until a successful event acknowledgement for that id arrives.
 							int requestId = device.StartCapture(e.Device, expectedPosition, expectedObjects);
@@ -553,11 +553,11 @@ namespace BioBImpl {
 
 		private int ReadBasePort(int defPort) {
 			try {
-				string filename = ConfigurationManager.AppSettings["BasePort"];
+				string basePort = ConfigurationManager.AppSettings["BasePort"];
 				// Only FormatException falls back to defPort; a number out of int range propagates
 				// as OverflowException.
-				if (!string.IsNullOrEmpty(filename)) {
-					return int.Parse(filename, CultureInfo.InvariantCulture);
+				if (!string.IsNullOrEmpty(basePort)) {
+					return int.Parse(basePort, CultureInfo.InvariantCulture);
 				}
 			}
 			catch (FormatException) {
@@ -611,7 +611,7 @@ namespace BioBImpl {
         /// LeftRing missing gives 4 - 2 = 2. Duplicates decrement again and nothing clamps at zero.
         /// Irises is always 2, and any single position is 1.
         /// </summary>
-        static private int GetExpectedOjects(DeviceCommand.BiometricPositionType pos,
+        static private int GetExpectedObjects(DeviceCommand.BiometricPositionType pos,
                                              DeviceCommand.DeviceCommandRequestStartCaptureMissingBiometric[] missings) {
             int count = 1;
             switch (pos) {

@@ -66,8 +66,8 @@ namespace BioBImpl
             // the host's own addresses.
             if (!string.IsNullOrEmpty(ipStr))
             {
-                IPAddress[] ipAdderesses = System.Net.Dns.GetHostAddresses(System.Net.Dns.GetHostName());
-                foreach (IPAddress address in ipAdderesses) 
+                IPAddress[] ipAddresses = System.Net.Dns.GetHostAddresses(System.Net.Dns.GetHostName());
+                foreach (IPAddress address in ipAddresses) 
                 {
                     // Only IPv4 addresses qualify, and the first one not starting with "0" wins,
                     // skipping an all-zero address.
@@ -134,9 +134,8 @@ namespace BioBImpl
             rq.Arrival.deviceMake = MakerBelvevex;
             rq.Arrival.deviceModel = info.DeviceInfo.ModelName;
             rq.Arrival.serialNumber = info.DeviceInfo.SerNum;
-            // The cast and indexer throw if DeviceProperties is not a string dictionary or has no
-            // DEVICE_FIRMWARE key.
-            rq.Arrival.firmwareRev = ((Dictionary<string, string>)info.DeviceProperties)["DEVICE_FIRMWARE"];
+            // The indexer throws if DeviceProperties has no DEVICE_FIRMWARE key.
+            rq.Arrival.firmwareRev = info.DeviceProperties[DeviceProperties.DEVICE_FIRMWARE];
             rq.Arrival.hardwareRev = lse.Properties.Api;
 
             rq.Arrival.Capabilities = new DeviceManagerEvent.DeviceManagerEventRequestArrivalCapabilities();
@@ -187,7 +186,7 @@ namespace BioBImpl
             rq.Arrival.deviceMake = MakerBelvevex;
             rq.Arrival.deviceModel = info.DeviceInfo.ModelName;
             rq.Arrival.serialNumber = info.DeviceInfo.SerNum;
-            rq.Arrival.firmwareRev = ((Dictionary<string, string>)info.DeviceProperties)["DEVICE_FIRMWARE"];
+            rq.Arrival.firmwareRev = info.DeviceProperties[DeviceProperties.DEVICE_FIRMWARE];
             rq.Arrival.hardwareRev = ise.Properties.Api;
 
             rq.Arrival.Capabilities = new DeviceManagerEvent.DeviceManagerEventRequestArrivalCapabilities();
@@ -255,16 +254,14 @@ namespace BioBImpl
         public static DeviceManagerEvent.DeviceManagerEventResponse DeviceManagerEvent(string xml)
         {
             UidaiSerializer serializer = new UidaiSerializer(typeof(DeviceManagerEvent.DeviceManagerEventResponse));
-            DeviceManagerEvent.DeviceManagerEventResponse response = (DeviceManagerEvent.DeviceManagerEventResponse)serializer.Deserialize(xml);
-            return response;
+            return (DeviceManagerEvent.DeviceManagerEventResponse)serializer.Deserialize(xml);
         }
 
         // DmCmdRq deserializer
         public static DeviceManagerCommand.DeviceManagerCommandRequest DeviceManager(string xml)
         {
             UidaiSerializer serializer = new UidaiSerializer(typeof(DeviceManagerCommand.DeviceManagerCommandRequest));
-            DeviceManagerCommand.DeviceManagerCommandRequest rq = (DeviceManagerCommand.DeviceManagerCommandRequest)serializer.Deserialize(xml);
-            return rq;
+            return (DeviceManagerCommand.DeviceManagerCommandRequest)serializer.Deserialize(xml);
         }
 
         // DmCmdRs serializer
@@ -287,8 +284,7 @@ namespace BioBImpl
         public static DeviceCommand.DeviceCommandRequest DeviceCommand(string xml)
         {
             UidaiSerializer serializer = new UidaiSerializer(typeof(DeviceCommand.DeviceCommandRequest));
-            DeviceCommand.DeviceCommandRequest rq = (DeviceCommand.DeviceCommandRequest)serializer.Deserialize(xml);
-            return rq;
+            return (DeviceCommand.DeviceCommandRequest)serializer.Deserialize(xml);
         }
 
         // DeCmdRs serializer
@@ -359,8 +355,7 @@ namespace BioBImpl
         public static DeviceEvent.DeviceEventResponse DeviceEvent(string xml)
         {
             UidaiSerializer serializer = new UidaiSerializer(typeof(DeviceEvent.DeviceEventResponse));
-            DeviceEvent.DeviceEventResponse rs = (DeviceEvent.DeviceEventResponse)serializer.Deserialize(xml);
-            return rs;
+            return (DeviceEvent.DeviceEventResponse)serializer.Deserialize(xml);
         }
 
         // DeEvRq serializer -- "captureComplete"
