@@ -55,12 +55,12 @@ namespace TTraceService
                 {
                     // Interactive mode: the receiver runs while the modal about box is open and is
                     // closed when the box is dismissed.
-                    AboutBox b = new AboutBox(FormWindowState.Normal);
+                    AboutBox aboutBox = new AboutBox(FormWindowState.Normal);
 
                     TTraceService ttreceiver = new TTraceService();
                     ttreceiver.Serve();
 
-                    b.ShowDialog();
+                    aboutBox.ShowDialog();
 
                     ttreceiver.Close();
                     return;
@@ -68,12 +68,12 @@ namespace TTraceService
                 else if (args[0].ToLower().StartsWith("-h"))
                 {
                     // Same as the interactive mode, but the window starts minimized.
-                    AboutBox b = new AboutBox(FormWindowState.Minimized);
+                    AboutBox aboutBox = new AboutBox(FormWindowState.Minimized);
 
                     TTraceService ttreceiver = new TTraceService();
                     ttreceiver.Serve();
 
-                    b.ShowDialog();
+                    aboutBox.ShowDialog();
 
                     ttreceiver.Close();
                     return;

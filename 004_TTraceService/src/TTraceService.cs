@@ -408,7 +408,7 @@ namespace TTraceService {
                     Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
                     int charLen = decoder.GetChars(connection.Item2, 0, bytesReceived, chars, 0);
                     string receivedHttp = new System.String(chars, 0, charLen);
-                    WriteToEventLog(string.Format(string.Format("received http request:\r\n{0}", receivedHttp)), EventLogEntryType.Information);
+                    WriteToEventLog(string.Format("received http request:\r\n{0}", receivedHttp), EventLogEntryType.Information);
                     string requestLine = receivedHttp;
                     receivedHttp = receivedHttp.ToLower();
                     if (receivedHttp.StartsWith("get /")) {
@@ -614,7 +614,7 @@ namespace TTraceService {
 
                 // add end html code
                 page_content = "</pre>\r\n";
-                page_content += string.Format("<a href=\"/\">[back]</a>&nbsp&nbsp", param);
+                page_content += "<a href=\"/\">[back]</a>&nbsp&nbsp";
                 page_content += string.Format(" <a href=\"#top\">[top]</a>");
                 page_content += "<a name=\"bottom\"></a>\r\n</body></html>\r\n";
                 http.Send(Encoding.UTF8.GetBytes(string.Format("{0:x}\r\n{1}\r\n", Encoding.UTF8.GetByteCount(page_content), page_content)));
@@ -945,7 +945,7 @@ namespace TTraceService {
             string dtsign = dti.ToString("s");
             dtsign = dtsign.Replace("T", " ");
             dtsign += string.Format(".{0:D2}", dti.Millisecond);
-            _summaryWriter.AddTraceMessage(dtsign, "TTraceDoS", 0, 0, 1, "DoS attack detected. Drop mailslot and restart message processing.");
+            _summaryWriter.AddTraceMessage(dtsign, "TTraceDoS", 0, 0, TraceWriter.TTRACE_TYPE_ERROR, "DoS attack detected. Drop mailslot and restart message processing.");
             WriteToEventLog("DoS attack detected. Drop mailslot and restart message processing.", EventLogEntryType.Error);
         }
 

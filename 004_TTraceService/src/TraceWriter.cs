@@ -226,10 +226,10 @@ namespace TTraceService
                     //
                     // roll to next file if size is exceeded
                     //
-                    FileInfo TempFile = new FileInfo(_filepath);
+                    FileInfo logFile = new FileInfo(_filepath);
                     // Checked before every line, so a file can exceed the limit by one line before
                     // it rolls over.
-                    if (TempFile.Length > _maxFileSize)
+                    if (logFile.Length > _maxFileSize)
                     {
                         RenameOldFiles();
                     }
