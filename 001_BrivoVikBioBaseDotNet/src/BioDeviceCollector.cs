@@ -179,7 +179,7 @@ namespace BrivoVik.BioBaseDotNet
         internal void FireDeviceCountChanged(DeviceCountEventArgs e)
         {
             if (ParentControl != null && ParentControl.InvokeRequired)
-                ParentControl.Invoke(new DevicecCountDelegate(FireDeviceCountChanged), e);
+                ParentControl.Invoke(new DeviceCountDelegate(FireDeviceCountChanged), e);
             else
                 if (DeviceCountChanged != null)
                     DeviceCountChanged(this, e);
@@ -421,7 +421,7 @@ namespace BrivoVik.BioBaseDotNet
         }
         #endregion
 
-        private delegate void DevicecCountDelegate(DeviceCountEventArgs e);
+        private delegate void DeviceCountDelegate(DeviceCountEventArgs e);
 
     }
     #endregion

@@ -46,7 +46,7 @@ namespace BrivoVik.BioBaseDotNet {
                   // Handle a property list that is not encapsulated within a <DeviceProperties>...</DeviceProperties>
                   // element, and is somply a sequence of <Property>...</Property> segments.  This would imply
                   // legacy native code, that does not perform such encapsulation.
-                  this.LoadProperties2( propertiesXml );
+                  this.LoadNestedProperties( propertiesXml );
                 } else {
                   foreach( XmlNode propertyNode in propertyNodeList ) {
                       XmlAttribute readOnlyAttrib	= propertyNode.Attributes["ReadOnly"];
@@ -69,7 +69,7 @@ namespace BrivoVik.BioBaseDotNet {
             }
         }
 
-        private void LoadProperties2(string propertiesXml) {
+        private void LoadNestedProperties(string propertiesXml) {
             try {
                 // This parses the same string a second time; parsing would already have failed in
                 // LoadProperties if the text were not well formed.

@@ -275,8 +275,8 @@ namespace BrivoVik.BioBaseDotNet {
 
       internal override BioBaseError CloseDevice(
           string deviceId,
-          bool sendToStanby) {
-        // The Iris SDK takes no standby flag, so sendToStanby is ignored.
+          bool sendToStandby) {
+        // The Iris SDK takes no standby flag, so sendToStandby is ignored.
         return BioBaseIrisSdkUnsafeMethods.BioB_CloseDevice(deviceId);
       }
 

@@ -45,15 +45,6 @@ namespace BrivoVik.BioBaseDotNet
         IrisRight  = 502,  // RIGHT IRIS
         IrisBoth   = 503, // BOTH IRISES
 
-
-
-
-
-
-
-
-
-
         UnknownFace = 1000, // “UNKNOWN FACE”,
         UnknownEar = 3000, // “UNKNOWN EAR”,
         UnknownFaceThermo = 4000, // “UNKNOWN FACE-THERMO”,

@@ -78,8 +78,8 @@ namespace BrivoVik.BioBaseDotNet {
 
       internal override BioBaseError CloseDevice(
           string deviceId,
-          bool sendToStanby) {
-        return BioBaseLseUnsafeMethods.BioB_CloseDevice(deviceId, sendToStanby);
+          bool sendToStandby) {
+        return BioBaseLseUnsafeMethods.BioB_CloseDevice(deviceId, sendToStandby);
       }
 
       internal override BioBaseError RegisterDeviceCallback(

@@ -34,8 +34,7 @@ namespace BrivoVik.BioBaseDotNet
 
             // The native result is passed through unchanged, so warnings (positive codes) reach
             // the caller as they are.
-            BioBaseError result = VirtualSdkUnsafeMethods.BioB_Open();
-            return result;
+            return VirtualSdkUnsafeMethods.BioB_Open();
         }
 
         internal override BioBaseError Close()
@@ -127,15 +126,13 @@ namespace BrivoVik.BioBaseDotNet
         /// </summary>
         internal override BioBaseError OpenDevice(string deviceId, bool reset)
         {
-            BioBaseError retCode = VirtualSdkUnsafeMethods.BioB_OpenDevice(deviceId);
-
-            return retCode;
+            return VirtualSdkUnsafeMethods.BioB_OpenDevice(deviceId);
         }
 
         /// <summary>
         /// The standby flag is ignored; only the device id reaches the native close.
         /// </summary>
-        internal override BioBaseError CloseDevice(string deviceId, bool /*not used*/ sendToStanby)
+        internal override BioBaseError CloseDevice(string deviceId, bool /*not used*/ sendToStandby)
         {
             return VirtualSdkUnsafeMethods.BioB_CloseDevice(deviceId);
         }
@@ -276,9 +273,7 @@ namespace BrivoVik.BioBaseDotNet
 
         internal override BioBaseError SetProperty(string deviceId, string propertyName, string value)
         {
-            BioBaseError retCode = VirtualSdkUnsafeMethods.BioB_SetProperty(deviceId, propertyName, value);
-
-            return retCode;
+            return VirtualSdkUnsafeMethods.BioB_SetProperty(deviceId, propertyName, value);
         }
 
         internal override BioBaseError CancelAcquisition(string deviceId)
